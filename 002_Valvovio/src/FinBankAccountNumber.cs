@@ -73,20 +73,19 @@ namespace Valvovio
 
 			switch (value[0])
 			{
-				// The dash stays within the first seven chars and the tail is padded to eight
-				// digits: "123456-785" becomes "123456-00000785"; note the dash is kept at index
-				// 6.
-				case '1': return value.Substring(0, 7) + value.Substring(7).PadLeft(8, '0');
-				case '2': return value.Substring(0, 7) + value.Substring(7).PadLeft(8, '0');
-				case '3': return value.Substring(0, 7) + value.Substring(7).PadLeft(8, '0');
-				// For a leading 4 or 5 the first eight chars are kept and the rest is zero-padded
-				// to seven, so one more char of the tail stays before the zeros.
-				case '4': return value.Substring(0, 8) + value.Substring(8).PadLeft(7, '0');
-				case '5': return value.Substring(0, 8) + value.Substring(8).PadLeft(7, '0');
-				case '6': return value.Substring(0, 7) + value.Substring(7).PadLeft(8, '0');
-				case '7': return value.Substring(0, 7) + value.Substring(7).PadLeft(8, '0');
-				case '8': return value.Substring(0, 7) + value.Substring(7).PadLeft(8, '0');
-				case '9': return value.Substring(0, 7) + value.Substring(7).PadLeft(8, '0');
+				// The dash is dropped and the tail is padded so the result has fourteen digits:
+				// "123456-785" becomes "12345600000785".
+				case '1': return value.Substring(0, 6) + value.Substring(7).PadLeft(8, '0');
+				case '2': return value.Substring(0, 6) + value.Substring(7).PadLeft(8, '0');
+				case '3': return value.Substring(0, 6) + value.Substring(7).PadLeft(8, '0');
+				// For a leading 4 or 5 the first digit after the dash stays before the zeros, and
+				// the rest is zero-padded to seven: "423456-781" becomes "42345670000081".
+				case '4': return value.Substring(0, 6) + value.Substring(7, 1) + value.Substring(8).PadLeft(7, '0');
+				case '5': return value.Substring(0, 6) + value.Substring(7, 1) + value.Substring(8).PadLeft(7, '0');
+				case '6': return value.Substring(0, 6) + value.Substring(7).PadLeft(8, '0');
+				case '7': return value.Substring(0, 6) + value.Substring(7).PadLeft(8, '0');
+				case '8': return value.Substring(0, 6) + value.Substring(7).PadLeft(8, '0');
+				case '9': return value.Substring(0, 6) + value.Substring(7).PadLeft(8, '0');
 			}
 
 			// Unreachable for input that passed the pattern, as the first char is always 1 to 9.
@@ -120,19 +119,19 @@ namespace Valvovio
 
 		private string Humanize()
 		{
-			// The split points mirror Normalize: seven chars for most leading digits, eight for 4
-			// and 5, and leading zeros of the tail are dropped.
+			// The split points mirror Normalize: the dash goes after six digits, for 4 and 5 one
+			// more digit stays before the tail, and leading zeros of the tail are dropped.
 			switch (_normalized[0])
 			{
-				case '1': return _normalized.Substring(0, 7) + _normalized.Substring(7).TrimStart('0');
-				case '2': return _normalized.Substring(0, 7) + _normalized.Substring(7).TrimStart('0');
-				case '3': return _normalized.Substring(0, 7) + _normalized.Substring(7).TrimStart('0');
-				case '4': return _normalized.Substring(0, 8) + _normalized.Substring(8).TrimStart('0');
-				case '5': return _normalized.Substring(0, 8) + _normalized.Substring(8).TrimStart('0');
-				case '6': return _normalized.Substring(0, 7) + _normalized.Substring(7).TrimStart('0');
-				case '7': return _normalized.Substring(0, 7) + _normalized.Substring(7).TrimStart('0');
-				case '8': return _normalized.Substring(0, 7) + _normalized.Substring(7).TrimStart('0');
-				case '9': return _normalized.Substring(0, 7) + _normalized.Substring(7).TrimStart('0');
+				case '1': return _normalized.Substring(0, 6) + "-" + _normalized.Substring(6).TrimStart('0');
+				case '2': return _normalized.Substring(0, 6) + "-" + _normalized.Substring(6).TrimStart('0');
+				case '3': return _normalized.Substring(0, 6) + "-" + _normalized.Substring(6).TrimStart('0');
+				case '4': return _normalized.Substring(0, 6) + "-" + _normalized.Substring(6, 1) + _normalized.Substring(7).TrimStart('0');
+				case '5': return _normalized.Substring(0, 6) + "-" + _normalized.Substring(6, 1) + _normalized.Substring(7).TrimStart('0');
+				case '6': return _normalized.Substring(0, 6) + "-" + _normalized.Substring(6).TrimStart('0');
+				case '7': return _normalized.Substring(0, 6) + "-" + _normalized.Substring(6).TrimStart('0');
+				case '8': return _normalized.Substring(0, 6) + "-" + _normalized.Substring(6).TrimStart('0');
+				case '9': return _normalized.Substring(0, 6) + "-" + _normalized.Substring(6).TrimStart('0');
 			}
 			throw new InvalidOperationException();
 		}

@@ -67,7 +67,7 @@ namespace Valvovio.IO
 						}
 						increment++;
 					}
-					while (File.Exists(destination) && allowRename != false);
+					while (System.IO.File.Exists(destination) && allowRename != false);
 			
 					// The copy is registered before the source is opened. If opening the source
 					// fails, the entry stays in _streams and Cancel can remove it.
@@ -128,7 +128,7 @@ namespace Valvovio.IO
 				{
 					// The caller must close the stream returned by Allocate first, because its
 					// FileShare.None makes this delete fail. On failure the entry stays allocated.
-					File.Delete(sourceFileName);
+					System.IO.File.Delete(sourceFileName);
 					_streams[sourceFileName].Close();
 					_streams.Remove(sourceFileName);
 				}
@@ -176,7 +176,7 @@ namespace Valvovio.IO
 					fileName = _streams[sourceFileName].Name;
 					_streams[sourceFileName].Dispose();
 					_streams.Remove(sourceFileName);
-					File.Delete(fileName);
+					System.IO.File.Delete(fileName);
 				}
 			}
 			catch (Exception ex)
@@ -195,6 +195,9 @@ namespace Valvovio.IO
 		
 		public virtual void Purge(TimeSpan age)
 		{
+			// Exists is cached from the first look, so a folder that Allocate created is seen only
+			// after a refresh.
+			_directory.Refresh();
 			if (!_directory.Exists)
 			{
 				return;
