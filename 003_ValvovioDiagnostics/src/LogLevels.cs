@@ -2,7 +2,7 @@ using System;
 
 namespace Valvovio.Diagnostics {
 	/// <summary>
-	/// Flags so a logger can enable several levels; Any sets all five bits.
+	/// Flags so a logger can enable several levels; Any sets all five bits, Debug stays outside it.
 	/// </summary>
 	[Flags]
 	public enum LogLevels {
@@ -12,6 +12,7 @@ namespace Valvovio.Diagnostics {
 		Warning = 0x04,
 		AuditFailure = 0x08,
 		Error = 0x10,
-		Any = 0x1F
+		Any = 0x1F,
+		Debug = 0x20
 	}
 }

@@ -43,9 +43,9 @@ namespace Valvovio.ServiceProcess
         /// Initializes a new instance of the <see cref="FileSystemWatcherService&lt;T&gt;"/> class.
         /// </summary>
         /// <param name="serviceName">Name of the service.</param>
-        /// <param name="seconds">Specifies the timeout between each execution of <see cref="EndlessLoopService.Execute"/>.</param>
+        /// <param name="seconds">Specifies the timeout in seconds between each execution of <see cref="EndlessLoopService.Execute"/>; the loop reads it as milliseconds.</param>
         protected FileSystemWatcherService(string serviceName, int seconds)
-            : base(serviceName, seconds)
+            : base(serviceName, seconds * 1000)
         {
             // by default we don't want any pausing or continuing.
             this.CanPauseAndContinue = false;
