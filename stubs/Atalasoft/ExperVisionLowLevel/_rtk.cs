@@ -1,0 +1,422 @@
+// Stand-in for the ExperVision native OCR engine's entry points. Sessions, pages and results are
+// kept in unmanaged memory the way the wrappers read them; recognition hands on to Debian's
+// tesseract-ocr (its TSV output gives words, boxes, lines and confidences).
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Drawing;
+using System.Globalization;
+using System.IO;
+using System.Runtime.InteropServices;
+using System.Text;
+
+namespace Atalasoft.Ocr.ExperVisionLowLevel
+{
+	internal static unsafe class _rtk
+	{
+		private const ushort NoError = 0;
+		private const ushort BadClient = 61441;
+		private const ushort BadPage = 61447;
+		private const ushort BadPath = 61449;
+		private const ushort ExportError = 61454;
+		private const ushort FileNotFound = 61455;
+		private const ushort InitializationError = 61460;
+		private const ushort ImageLoadError = 61459;
+		private const ushort TerminationError = 61469;
+		private const ushort BadExportOption = 61504;
+
+		#region Memory and strings
+
+		public static void* Allocate(int size)
+		{
+			IntPtr p = Marshal.AllocHGlobal(size);
+			for (int i = 0; i < size; i++)
+				((byte*)p)[i] = 0;
+			return (void*)p;
+		}
+
+		public static void FreeSbytes(sbyte* p)
+		{
+			if (p != null)
+				Marshal.FreeHGlobal((IntPtr)p);
+		}
+
+		/// <summary>A new UTF-8 C string; null for null.</summary>
+		public static sbyte* ToInternalCString(string value)
+		{
+			if (value == null)
+				return null;
+			byte[] bytes = Encoding.UTF8.GetBytes(value);
+			sbyte* p = (sbyte*)Allocate(bytes.Length + 1);
+			Marshal.Copy(bytes, 0, (IntPtr)p, bytes.Length);
+			return p;
+		}
+
+		private static string FromCString(sbyte* p)
+		{
+			if (p == null)
+				return null;
+			int length = 0;
+			while (p[length] != 0)
+				length++;
+			return Encoding.UTF8.GetString((byte*)p, length);
+		}
+
+		private static char* ToWideCString(string value)
+		{
+			char* p = (char*)Allocate((value.Length + 1) * 2);
+			for (int i = 0; i < value.Length; i++)
+				p[i] = value[i];
+			return p;
+		}
+
+		/// <summary>A new copy of the word's text. The text is kept in 16 bits whatever the language.</summary>
+		public static char* FromInternalCString(atalabbb* word, bool doubleByte)
+		{
+			return ToWideCString(word->text == null ? "" : new string(word->text));
+		}
+
+		public static Rectangle RectangleFromAtalabar(atalabar* box)
+		{
+			return Rectangle.FromLTRB(box->left, box->top, box->right, box->bottom);
+		}
+
+		/// <summary>Style bits of a word: 1 bold, 2 italic, 64 underline.</summary>
+		public static RtkFontStyle GetStyle(atalabbb* word)
+		{
+			RtkFontStyle style = 0;
+			if ((word->fontStyle & 1) != 0) style |= RtkFontStyle.Bold;
+			if ((word->fontStyle & 2) != 0) style |= RtkFontStyle.Italic;
+			if ((word->fontStyle & 64) != 0) style |= RtkFontStyle.Underline;
+			return style;
+		}
+
+		#endregion
+
+		#region System
+
+		/// <summary>Readies a handle; clear empties it first.</summary>
+		public static atalabao* Initialize(atalabao* handle, bool clear)
+		{
+			if (clear)
+				handle->state = 0;
+			return handle;
+		}
+
+		/// <summary>Starts the engine with its program and save folders, which must exist when given.</summary>
+		public static int InitSystem(atalabao* system, sbyte* programPath, sbyte* savePath)
+		{
+			if (system == null)
+				return InitializationError;
+			foreach (string path in new[] { FromCString(programPath), FromCString(savePath) })
+				if (path != null && !Directory.Exists(path))
+					return BadPath;
+			system->state = 1;
+			return NoError;
+		}
+
+		public static int Terminate(atalabao* system)
+		{
+			if (system == null || system->state != 1)
+				return TerminationError;
+			system->state = 0;
+			return NoError;
+		}
+
+		#endregion
+
+		#region Sessions and options
+
+		public static ushort OpenSession(atalabao* owner, atalabdd** session)
+		{
+			if (owner == null)
+				return BadClient;
+			atalabdd* s = (atalabdd*)Allocate(sizeof(atalabdd));
+			s->language = 1;
+			s->codePage = 1;
+			s->illegibleSymbol = 104;
+			s->locateOption = 1;
+			s->imageLocateOption = 6;
+			s->imageExportOption = 101;
+			s->splitOption = 102;
+			s->recognizeOption = 3 | 64;
+			*session = s;
+			return NoError;
+		}
+
+		public static ushort CloseSession(atalabao* owner, atalabdd* session)
+		{
+			if (owner == null || session == null)
+				return BadClient;
+			while (session->pageCount > 0)
+				DeletePage(owner, session, 0);
+			FreeSbytes((sbyte*)session->pages);
+			FreeSbytes((sbyte*)session->documents);
+			FreeSbytes(session->userDictionary);
+			FreeSbytes((sbyte*)session);
+			return NoError;
+		}
+
+		public static ushort GetLanguage(atalabao* owner, atalabdd* session) { return session->language; }
+		public static void SetLanguage(atalabao* owner, atalabdd* session, ushort value) { session->language = value; }
+		public static ushort GetCodePage(atalabao* owner, atalabdd* session) { return session->codePage; }
+		public static void SetCodePage(atalabao* owner, atalabdd* session, ushort value) { session->codePage = value; }
+		public static sbyte GetIllegibleSymbol(atalabao* owner, atalabdd* session) { return session->illegibleSymbol; }
+		public static void SetIllegibleSymbol(atalabao* owner, atalabdd* session, sbyte value) { session->illegibleSymbol = value; }
+		public static ushort GetLocateOption(atalabao* owner, atalabdd* session) { return session->locateOption; }
+		public static void SetLocateOption(atalabao* owner, atalabdd* session, ushort value) { session->locateOption = value; }
+		public static ushort GetImageLocateOption(atalabao* owner, atalabdd* session) { return session->imageLocateOption; }
+		public static void SetImageLocateOption(atalabao* owner, atalabdd* session, ushort value) { session->imageLocateOption = value; }
+		public static ushort GetImageExportOption(atalabao* owner, atalabdd* session) { return session->imageExportOption; }
+		public static void SetImageExportOption(atalabao* owner, atalabdd* session, ushort value) { session->imageExportOption = value; }
+		public static int GetRemoveTextInImages(atalabao* owner, atalabdd* session) { return session->removeTextInImages; }
+		public static void SetRemoveTextInImages(atalabao* owner, atalabdd* session, int value) { session->removeTextInImages = value; }
+		public static ushort GetSplitOption(atalabao* owner, atalabdd* session) { return session->splitOption; }
+		public static void SetSplitOption(atalabao* owner, atalabdd* session, ushort value) { session->splitOption = value; }
+		public static ushort GetRecognizeOption(atalabao* owner, atalabdd* session) { return session->recognizeOption; }
+		public static void SetRecognizeOption(atalabao* owner, atalabdd* session, ushort value) { session->recognizeOption = value; }
+
+		/// <summary>Keeps a copy of the word list file; a closed session keeps nothing.</summary>
+		public static void SetUserDictionary(atalabao* owner, atalabdd* session, sbyte* file)
+		{
+			if (session == null)
+				return;
+			FreeSbytes(session->userDictionary);
+			session->userDictionary = ToInternalCString(FromCString(file));
+		}
+
+		#endregion
+
+		#region Pages
+
+		public static int GetPageCount(atalabao* owner, atalabdd* session)
+		{
+			return session->pageCount;
+		}
+
+		public static ushort AddPage(atalabao* owner, atalabdd* session, sbyte* imageFile)
+		{
+			string file = FromCString(imageFile);
+			if (file == null || !File.Exists(file))
+				return FileNotFound;
+			if (session->pageCount == session->capacity)
+			{
+				int capacity = session->capacity * 2 + 4;
+				sbyte** pages = (sbyte**)Allocate(capacity * sizeof(sbyte*));
+				atalabba** documents = (atalabba**)Allocate(capacity * sizeof(atalabba*));
+				for (int i = 0; i < session->pageCount; i++)
+				{
+					pages[i] = session->pages[i];
+					documents[i] = session->documents[i];
+				}
+				FreeSbytes((sbyte*)session->pages);
+				FreeSbytes((sbyte*)session->documents);
+				session->pages = pages;
+				session->documents = documents;
+				session->capacity = capacity;
+			}
+			session->pages[session->pageCount] = ToInternalCString(file);
+			session->documents[session->pageCount] = null;
+			session->pageCount++;
+			return NoError;
+		}
+
+		public static ushort DeletePage(atalabao* owner, atalabdd* session, ushort page)
+		{
+			if (page >= session->pageCount)
+				return BadPage;
+			FreeSbytes(session->pages[page]);
+			FreeDocument(session->documents[page]);
+			for (int i = page; i < session->pageCount - 1; i++)
+			{
+				session->pages[i] = session->pages[i + 1];
+				session->documents[i] = session->documents[i + 1];
+			}
+			session->pageCount--;
+			return NoError;
+		}
+
+		public static ushort MovePage(atalabao* owner, atalabdd* session, ushort fromPage, ushort toPage)
+		{
+			if (fromPage >= session->pageCount || toPage >= session->pageCount)
+				return BadPage;
+			sbyte* path = session->pages[fromPage];
+			atalabba* doc = session->documents[fromPage];
+			int step = toPage > fromPage ? 1 : -1;
+			for (int i = fromPage; i != toPage; i += step)
+			{
+				session->pages[i] = session->pages[i + step];
+				session->documents[i] = session->documents[i + step];
+			}
+			session->pages[toPage] = path;
+			session->documents[toPage] = doc;
+			return NoError;
+		}
+
+		#endregion
+
+		#region Recognition and export
+
+		/// <summary>Recognizes a page; its lines stay owned by the session.</summary>
+		public static ushort RecognizePage(atalabao* owner, atalabdd* session, ushort page, atalabba** lines)
+		{
+			if (page >= session->pageCount)
+				return BadPage;
+			string tsv;
+			try
+			{
+				tsv = RunTesseract(FromCString(session->pages[page]), Languages(session->language), FromCString(session->userDictionary));
+			}
+			catch (InvalidOperationException)
+			{
+				return ImageLoadError;
+			}
+			FreeDocument(session->documents[page]);
+			session->documents[page] = ParseTsv(tsv);
+			*lines = session->documents[page];
+			return NoError;
+		}
+
+		/// <summary>Writes the text of every recognized page, a line of text a line, pages apart by a form feed.</summary>
+		public static ushort Export(atalabao* owner, atalabdd* session, short type, sbyte* file)
+		{
+			if (type != 2 && type != 3 && type != 13)
+				return BadExportOption;
+			var text = new StringBuilder();
+			for (int p = 0; p < session->pageCount; p++)
+			{
+				if (p > 0)
+					text.Append('\f');
+				for (atalabba* line = session->documents[p]; line != null; line = line->next)
+				{
+					var words = new List<string>();
+					for (atalabbb* word = line->words; word != null; word = word->next)
+						words.Add(new string(word->text));
+					text.AppendLine(string.Join(" ", words));
+				}
+			}
+			try
+			{
+				File.WriteAllText(FromCString(file), text.ToString(), Encoding.UTF8);
+			}
+			catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException || ex is ArgumentException)
+			{
+				return ExportError;
+			}
+			return NoError;
+		}
+
+		private static string Languages(ushort language)
+		{
+			var names = new List<string>();
+			if ((language & 1024) != 0) names.Add("fin");
+			if ((language & 512) != 0) names.Add("swe");
+			if ((language & 4) != 0) names.Add("deu");
+			if ((language & 1) != 0 || names.Count == 0) names.Add("eng");
+			return string.Join("+", names);
+		}
+
+		private static string RunTesseract(string image, string languages, string userWords)
+		{
+			string arguments = string.Format(CultureInfo.InvariantCulture, "\"{0}\" stdout -l {1} --psm 3{2} tsv", image, languages, userWords == null ? "" : " --user-words \"" + userWords + "\"");
+			var info = new ProcessStartInfo("tesseract", arguments) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, StandardOutputEncoding = Encoding.UTF8 };
+			info.EnvironmentVariables["OMP_THREAD_LIMIT"] = "1";
+			using (Process process = Process.Start(info))
+			{
+				var error = process.StandardError.ReadToEndAsync();
+				string output = process.StandardOutput.ReadToEnd();
+				process.WaitForExit();
+				if (process.ExitCode != 0)
+					throw new InvalidOperationException(error.Result);
+				return output;
+			}
+		}
+
+		/// <summary>Builds the lines of the words in tesseract's TSV (level 5 rows).</summary>
+		private static atalabba* ParseTsv(string tsv)
+		{
+			atalabba* first = null;
+			atalabba* last = null;
+			atalabbb* lastWord = null;
+			string lineKey = null;
+			foreach (string row in tsv.Split('\n'))
+			{
+				string[] c = row.TrimEnd('\r').Split('\t');
+				if (c.Length < 12 || c[0] != "5" || c[11].Trim().Length == 0)
+					continue;
+				string key = c[2] + "/" + c[3] + "/" + c[4];
+				int left = int.Parse(c[6], CultureInfo.InvariantCulture), top = int.Parse(c[7], CultureInfo.InvariantCulture);
+				int width = int.Parse(c[8], CultureInfo.InvariantCulture), height = int.Parse(c[9], CultureInfo.InvariantCulture);
+				int confidence = (int)Math.Max(0, double.Parse(c[10], CultureInfo.InvariantCulture));
+				if (key != lineKey)
+				{
+					atalabba* line = (atalabba*)Allocate(sizeof(atalabba));
+					line->block = int.Parse(c[2], CultureInfo.InvariantCulture);
+					line->box = Box(left, top, left + width, top + height);
+					if (last == null) first = line; else last->next = line;
+					last = line;
+					lastWord = null;
+					lineKey = key;
+				}
+				atalabbb* word = NewWord(c[11].Trim(), Box(left, top, left + width, top + height), height, confidence);
+				if (lastWord == null) last->words = word; else lastWord->next = word;
+				lastWord = word;
+				last->box = Box(Math.Min(last->box.left, left), Math.Min(last->box.top, top), Math.Max(last->box.right, left + width), Math.Max(last->box.bottom, top + height));
+			}
+			return first;
+		}
+
+		/// <summary>A word whose letters share its box evenly and its confidence.</summary>
+		private static atalabbb* NewWord(string text, atalabar box, int height, int confidence)
+		{
+			atalabbb* word = (atalabbb*)Allocate(sizeof(atalabbb));
+			word->text = ToWideCString(text);
+			word->fontSize = height;
+			word->box = box;
+			atalabbd* lastLetter = null;
+			int width = box.right - box.left;
+			for (int i = 0; i < text.Length; i++)
+			{
+				atalabbd* letter = (atalabbd*)Allocate(sizeof(atalabbd));
+				letter->letter = text[i];
+				letter->confidence = confidence;
+				letter->box = Box(box.left + width * i / text.Length, box.top, box.left + width * (i + 1) / text.Length, box.bottom);
+				if (lastLetter == null) word->letters = letter; else lastLetter->next = letter;
+				lastLetter = letter;
+			}
+			return word;
+		}
+
+		private static atalabar Box(int left, int top, int right, int bottom)
+		{
+			return new atalabar { left = left, top = top, right = right, bottom = bottom };
+		}
+
+		private static void FreeDocument(atalabba* line)
+		{
+			while (line != null)
+			{
+				atalabba* nextLine = line->next;
+				atalabbb* word = line->words;
+				while (word != null)
+				{
+					atalabbb* nextWord = word->next;
+					atalabbd* letter = word->letters;
+					while (letter != null)
+					{
+						atalabbd* nextLetter = letter->next;
+						FreeSbytes((sbyte*)letter);
+						letter = nextLetter;
+					}
+					FreeSbytes((sbyte*)word->text);
+					FreeSbytes((sbyte*)word);
+					word = nextWord;
+				}
+				FreeSbytes((sbyte*)line);
+				line = nextLine;
+			}
+		}
+
+		#endregion
+	}
+}
