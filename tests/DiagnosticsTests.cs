@@ -108,7 +108,7 @@ namespace Valvovio.Tests
         }
 
         /// <summary>A minimal SMTP server on the loopback that records what the client says.</summary>
-        private sealed class SmtpListener
+        public sealed class SmtpListener
         {
             private readonly TcpListener _listener;
             private readonly StringBuilder _log = new StringBuilder();
@@ -153,6 +153,11 @@ namespace Valvovio.Tests
                 catch (SocketException) { }
                 catch (ObjectDisposedException) { }
                 catch (InvalidOperationException) { }
+            }
+
+            public string Text
+            {
+                get { lock (_log) return _log.ToString(); }
             }
 
             public string Stop()

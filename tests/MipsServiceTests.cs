@@ -22,6 +22,7 @@ namespace Valvovio.Tests
         public readonly string Root = TestFiles.NewFolder();
         public readonly string Inbox;
         public Expera.ExperaServer Server;
+        public DiagnosticsTests.SmtpListener Mail;
         private readonly string exe;
         private readonly string lockFile;
 
@@ -37,18 +38,21 @@ namespace Valvovio.Tests
             foreach (string folder in new[] { "finvoice", "noid", "withpdf", "scanned", "disabled" })
                 Directory.CreateDirectory(Folder(folder));
 
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            string url = "http://localhost:" + port + "/expera/";
+            string url = "http://localhost:" + FreePort() + "/expera/";
             Server = new Expera.ExperaServer(url, Inbox);
+            int mailPort = FreePort();
+            Mail = new DiagnosticsTests.SmtpListener(mailPort);
+            string config = Path.Combine(exe, "Valvovio.Mips.Xml.Mips.exe.config");
+            File.WriteAllText(config, File.ReadAllText(config).Replace("</configuration>",
+                "<system.net><mailSettings><smtp><network host=\"localhost\" port=\"" + mailPort + "\" /></smtp></mailSettings></system.net></configuration>"));
 
             Func<string, string, string, string> transfer = (kind, title, extra) =>
                 "<" + kind + "><Title>" + title + "</Title><Directory>" + Folder(title) + "</Directory><ServerUrl>" + url + "</ServerUrl>" + extra + "</" + kind + ">";
             File.WriteAllText(Path.Combine(exe, "mips.xml"),
                 "<Mips><ProcessingSettings><QuarantineTimeHours>0</QuarantineTimeHours><QuarantineTimeMinutes>1</QuarantineTimeMinutes>" +
                 "<ProcessDelaySeconds>1</ProcessDelaySeconds><ArchivingDays>2</ArchivingDays></ProcessingSettings><ValidatorSettings />" +
+                "<EmailSettings><Enabled>true</Enabled><Sender>mips@localhost</Sender><Subject>MIPS</Subject><Server>localhost</Server>" +
+                "<LogLevels>Information</LogLevels><Recipients><Recipient>admin@localhost</Recipient></Recipients></EmailSettings>" +
                 "<Transfers>" +
                 transfer("FinvoiceXml", "finvoice", "<FinvoiceIdentifier>003712345678</FinvoiceIdentifier>") +
                 transfer("FinvoiceXml", "noid", "") +
@@ -63,6 +67,15 @@ namespace Valvovio.Tests
             using (Process process = Process.Start(start))
                 process.WaitForExit();
             Assert.True(WaitFor(() => Log().Contains("MIPS: started")), Log());
+        }
+
+        private static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
         }
 
         public string Folder(string title)
@@ -111,6 +124,7 @@ namespace Valvovio.Tests
         {
             Stop();
             Server.Dispose();
+            Mail.Stop();
         }
     }
 
@@ -159,6 +173,8 @@ namespace Valvovio.Tests
             Assert.Contains("MIPS: transfer 'missing' could not be loaded", log);
             Assert.Contains("MIPS: transfer 'scanned' loaded", log);
             Assert.Contains("MIPS: settings loaded", log);
+            Assert.True(MipsFixture.WaitFor(() => mips.Mail.Text.Contains("MIPS: started")), mips.Mail.Text);
+            Assert.Contains("RCPT TO:<admin@localhost>", mips.Mail.Text);
         }
 
         [Fact]
