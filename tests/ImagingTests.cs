@@ -19,7 +19,7 @@ namespace Valvovio.Tests
     {
         internal static FileStream Pdf(string name)
         {
-            return File.OpenRead(Path.Combine(Path.GetDirectoryName(new Uri(typeof(ImagingTests).Assembly.CodeBase).LocalPath), "data", name));
+            return File.OpenRead(TestFiles.Data(name));
         }
 
         private static InvoiceDocument ReadBarcode(string name)

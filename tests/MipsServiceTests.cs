@@ -32,8 +32,7 @@ namespace Valvovio.Tests
             exe = Path.Combine(Root, "bin");
             lockFile = Path.Combine(Root, "mips.lock");
             Directory.CreateDirectory(exe);
-            string bin = Path.GetDirectoryName(new Uri(typeof(MipsFixture).Assembly.CodeBase).LocalPath);
-            foreach (string file in Directory.GetFiles(bin).Where(f => f.EndsWith(".dll") || f.EndsWith(".exe") || f.EndsWith(".config")))
+            foreach (string file in Directory.GetFiles(TestFiles.Bin).Where(f => f.EndsWith(".dll") || f.EndsWith(".exe") || f.EndsWith(".config")))
                 File.Copy(file, Path.Combine(exe, Path.GetFileName(file)));
             foreach (string folder in new[] { "finvoice", "noid", "withpdf", "scanned", "disabled" })
                 Directory.CreateDirectory(Folder(folder));
@@ -66,7 +65,7 @@ namespace Valvovio.Tests
             start.EnvironmentVariables["MONO_EVENTLOG_TYPE"] = "local:" + Path.Combine(Root, "eventlog");
             using (Process process = Process.Start(start))
                 process.WaitForExit();
-            Assert.True(WaitFor(() => Log().Contains("MIPS: started")), Log());
+            Assert.True(TestFiles.WaitFor(() => Log().Contains("MIPS: started")), Log());
         }
 
         private static int FreePort()
@@ -98,17 +97,6 @@ namespace Valvovio.Tests
             return Directory.GetFiles(Inbox, "*" + extension).Select(File.ReadAllText).ToArray();
         }
 
-        public static bool WaitFor(Func<bool> condition, int seconds = 60)
-        {
-            for (int i = 0; i < seconds * 4; i++)
-            {
-                if (condition())
-                    return true;
-                Thread.Sleep(250);
-            }
-            return condition();
-        }
-
         /// <summary>Sends SIGTERM to the service and waits for its process to end.</summary>
         public void Stop()
         {
@@ -117,7 +105,7 @@ namespace Valvovio.Tests
             int pid = int.Parse(File.ReadAllText(lockFile).Trim());
             using (Process kill = Process.Start("kill", "-TERM " + pid))
                 kill.WaitForExit();
-            WaitFor(() => !Directory.Exists("/proc/" + pid), 30);
+            TestFiles.WaitFor(() => !Directory.Exists("/proc/" + pid), 30);
         }
 
         public void Dispose()
@@ -173,7 +161,7 @@ namespace Valvovio.Tests
             Assert.Contains("MIPS: transfer 'missing' could not be loaded", log);
             Assert.Contains("MIPS: transfer 'scanned' loaded", log);
             Assert.Contains("MIPS: settings loaded", log);
-            Assert.True(MipsFixture.WaitFor(() => mips.Mail.Text.Contains("MIPS: started")), mips.Mail.Text);
+            Assert.True(TestFiles.WaitFor(() => mips.Mail.Text.Contains("MIPS: started")), mips.Mail.Text);
             Assert.Contains("RCPT TO:<admin@localhost>", mips.Mail.Text);
         }
 
@@ -182,7 +170,7 @@ namespace Valvovio.Tests
         {
             string content = string.Format(Envelope, "FI123") + string.Format(Finvoice, "framed-1");
             string file = Drop("finvoice", "framed.xml", content);
-            Assert.True(MipsFixture.WaitFor(() => Sent(file)), mips.Log());
+            Assert.True(TestFiles.WaitFor(() => Sent(file)), mips.Log());
             Assert.Contains(content, mips.InboxFiles(".xml"));
             Assert.Contains("MIPS: file sent, the server took 1 document(s)", mips.Log());
         }
@@ -191,16 +179,16 @@ namespace Valvovio.Tests
         public void FinvoiceWithoutFrameGetsOneOrIsQuarantined()
         {
             string file = Drop("finvoice", "bare.xml", string.Format(Finvoice, "bare-1"));
-            Assert.True(MipsFixture.WaitFor(() => Sent(file)), mips.Log());
+            Assert.True(TestFiles.WaitFor(() => Sent(file)), mips.Log());
             Assert.Contains(mips.InboxFiles(".xml"), x => x.StartsWith("<SOAP-ENV:Envelope") && x.Contains("<eb:PartyId>003712345678</eb:PartyId>") && x.Contains("bare-1"));
 
             string refused = Drop("noid", "bare.xml", string.Format(Finvoice, "bare-2"));
             string quarantined = "MIPS: file " + refused + " quarantined for 1 minutes";
-            Assert.True(MipsFixture.WaitFor(() => mips.Log().Contains(quarantined)), mips.Log());
+            Assert.True(TestFiles.WaitFor(() => mips.Log().Contains(quarantined)), mips.Log());
             Assert.Contains("settings file is missing FinvoiceIdentifier", mips.Log());
             Assert.True(File.Exists(refused));
             // Tried again once the quarantine time has passed, and quarantined again.
-            Assert.True(MipsFixture.WaitFor(() => mips.Log().Split('\n').Count(l => l.Contains(quarantined)) >= 2, 100), mips.Log());
+            Assert.True(TestFiles.WaitFor(() => mips.Log().Split('\n').Count(l => l.Contains(quarantined)) >= 2, 100), mips.Log());
             Assert.True(File.Exists(refused));
         }
 
@@ -211,8 +199,8 @@ namespace Valvovio.Tests
             Thread.Sleep(4000);
             Assert.True(File.Exists(xml));
             string pdf = Path.Combine(mips.Folder("withpdf"), "pair.pdf");
-            File.Copy(Path.Combine(Path.GetDirectoryName(new Uri(typeof(MipsFixture).Assembly.CodeBase).LocalPath), "data", "plain.pdf"), pdf);
-            Assert.True(MipsFixture.WaitFor(() => Sent(xml) && Sent(pdf)), mips.Log());
+            File.Copy(TestFiles.Data("plain.pdf"), pdf);
+            Assert.True(TestFiles.WaitFor(() => Sent(xml) && Sent(pdf)), mips.Log());
             Assert.Contains("MIPS: sending file " + xml + " with " + pdf, mips.Log());
             Assert.Contains("MIPS: using FinvoiceIdentifier 003712345678", mips.Log());
         }
@@ -226,7 +214,7 @@ namespace Valvovio.Tests
             File.SetLastWriteTime(old, DateTime.Now.AddDays(-3));
 
             string refused = Drop("finvoice", "empty.xml", string.Format(Envelope, "FI123"));
-            Assert.True(MipsFixture.WaitFor(() => mips.Log().Contains("MIPS: file " + refused + " quarantined")), mips.Log());
+            Assert.True(TestFiles.WaitFor(() => mips.Log().Contains("MIPS: file " + refused + " quarantined")), mips.Log());
             Assert.Contains("The Finvoice file holds no invoice.", mips.Log());
             Assert.True(File.Exists(refused));
             Assert.False(File.Exists(old));
@@ -236,14 +224,13 @@ namespace Valvovio.Tests
         [Fact]
         public void ScannedPdfsAreSentWithTheirBarcode()
         {
-            string data = Path.Combine(Path.GetDirectoryName(new Uri(typeof(MipsFixture).Assembly.CodeBase).LocalPath), "data");
             string scan = Path.Combine(mips.Folder("scanned"), "scan.pdf");
             string plain = Path.Combine(mips.Folder("scanned"), "plain.pdf");
             string broken = Path.Combine(mips.Folder("scanned"), "broken.pdf");
-            File.Copy(Path.Combine(data, "invoice.pdf"), scan);
-            File.Copy(Path.Combine(data, "plain.pdf"), plain);
+            File.Copy(TestFiles.Data("invoice.pdf"), scan);
+            File.Copy(TestFiles.Data("plain.pdf"), plain);
             File.WriteAllText(broken, "no pdf");
-            Assert.True(MipsFixture.WaitFor(() => Sent(scan) && Sent(plain) && mips.Log().Contains("MIPS: file " + broken + " quarantined")), mips.Log());
+            Assert.True(TestFiles.WaitFor(() => Sent(scan) && Sent(plain) && mips.Log().Contains("MIPS: file " + broken + " quarantined")), mips.Log());
             Assert.Contains("MIPS: found barcode " + ValvovioTests.Barcode, mips.Log());
             Assert.Contains("MIPS: no barcode found", mips.Log());
             Assert.Contains(ValvovioTests.Barcode, mips.InboxFiles(".barcode"));

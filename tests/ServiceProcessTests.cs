@@ -105,12 +105,6 @@ namespace Valvovio.Tests
             public string[] Seen() { lock (Events) return Events.Distinct().ToArray(); }
         }
 
-        private static void WaitFor(Func<bool> condition)
-        {
-            for (int i = 0; i < 100 && !condition(); i++)
-                Thread.Sleep(50);
-        }
-
         [Fact]
         public void FileSystemWatcherServiceRaisesWhileRunning()
         {
@@ -136,11 +130,11 @@ namespace Valvovio.Tests
 
             service.Start();
             File.WriteAllText(Path.Combine(dir, "a.xml"), "x");
-            WaitFor(() => service.Seen().Contains("inbox Created a.xml"));
+            TestFiles.WaitFor(() => service.Seen().Contains("inbox Created a.xml"), 5);
             File.Move(Path.Combine(dir, "a.xml"), Path.Combine(dir, "b.xml"));
             // Mono's watcher may report a rename as the new name created and the old one deleted.
             Func<bool> renamed = () => service.Seen().Contains("inbox renamed a.xml b.xml") || service.Seen().Contains("inbox Created b.xml");
-            WaitFor(renamed);
+            TestFiles.WaitFor(renamed, 5);
             Assert.Contains("inbox Created a.xml", service.Seen());
             Assert.True(renamed());
             Assert.DoesNotContain(service.Seen(), e => e.StartsWith("pdf"));
@@ -178,7 +172,7 @@ namespace Valvovio.Tests
             service.Start();
             Thread.Sleep(700);
             lock (service.Runs) Assert.Empty(service.Runs);
-            WaitFor(() => { lock (service.Runs) return service.Runs.Count >= 2; });
+            TestFiles.WaitFor(() => { lock (service.Runs) return service.Runs.Count >= 2; }, 5);
             service.Stop();
             Assert.True(service.Finished);
             lock (service.Runs)

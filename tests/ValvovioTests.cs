@@ -355,6 +355,27 @@ namespace Valvovio.Tests
 
     internal static class TestFiles
     {
+        /// <summary>The folder of the test assembly (its code base: the runner may shadow-copy it).</summary>
+        public static readonly string Bin = Path.GetDirectoryName(new Uri(typeof(TestFiles).Assembly.CodeBase).LocalPath);
+
+        /// <summary>The path of a file in tests/data.</summary>
+        public static string Data(string name)
+        {
+            return Path.Combine(Bin, "data", name);
+        }
+
+        /// <summary>Waits until the condition holds, at most the given seconds; gives its last value.</summary>
+        public static bool WaitFor(Func<bool> condition, int seconds = 60)
+        {
+            for (int i = 0; i < seconds * 4; i++)
+            {
+                if (condition())
+                    return true;
+                System.Threading.Thread.Sleep(250);
+            }
+            return condition();
+        }
+
         public static string NewFolder()
         {
             string dir = Path.Combine(Path.GetTempPath(), "valvovio-tests", Guid.NewGuid().ToString("N"));
