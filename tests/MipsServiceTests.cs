@@ -214,11 +214,11 @@ namespace Valvovio.Tests
             File.SetLastWriteTime(old, DateTime.Now.AddDays(-3));
 
             string refused = Drop("finvoice", "empty.xml", string.Format(Envelope, "FI123"));
-            Assert.True(TestFiles.WaitFor(() => mips.Log().Contains("MIPS: file " + refused + " quarantined")), mips.Log());
+            // The archive is purged after the attempt, so after the quarantine has been logged.
+            Assert.True(TestFiles.WaitFor(() => mips.Log().Contains("MIPS: file " + refused + " quarantined") && mips.Log().Contains("Archived file older than 2 days deleted: " + old)), mips.Log());
             Assert.Contains("The Finvoice file holds no invoice.", mips.Log());
             Assert.True(File.Exists(refused));
             Assert.False(File.Exists(old));
-            Assert.Contains("Archived file older than 2 days deleted: " + old, mips.Log());
         }
 
         [Fact]

@@ -114,7 +114,7 @@ namespace Valvovio.Tests
             var watcher = new FileSystemWatcher(dir, "*.xml");
             service.Add(watcher, "inbox");
             var ex = Assert.Throws<ArgumentException>(() => service.Add(new FileSystemWatcher(dir, "*.xml"), "again"));
-            Assert.Equal("Directory " + dir + " with filter *.xml is already monitored.", ex.Message);
+            Assert.Equal("Could not add directory '" + dir + "' with filter '*.xml' to list of watched objects because is it is already monitored.", ex.Message);
             service.Add(new FileSystemWatcher(dir, "*.pdf"), "pdf");
             Assert.Equal(2, service.Count);
             Assert.Equal("inbox", service[watcher]);
@@ -151,7 +151,15 @@ namespace Valvovio.Tests
         {
             public readonly List<DateTime> Runs = new List<DateTime>();
             public bool Finished;
-            public SchedulerService() : base(NewServiceName(), ExecuteMode.Immediate) { }
+            public SchedulerService() : this(NewServiceName()) { }
+            public SchedulerService(string name) : base(name, ExecuteMode.Immediate) { }
+            // The test host swallows a finalizer's exception that would end a real process.
+            public static readonly List<Exception> DisposeFaults = new List<Exception>();
+            protected override void Dispose(bool disposing)
+            {
+                try { base.Dispose(disposing); }
+                catch (Exception e) { lock (DisposeFaults) DisposeFaults.Add(e); }
+            }
             public void Start() { OnStart(new string[0]); }
             public void Stop() { OnStop(); }
             protected override DateTime NextOccurence() { return DateTime.Now.AddMilliseconds(300); }
@@ -180,6 +188,14 @@ namespace Valvovio.Tests
                 Assert.InRange((service.Runs[0] - started).TotalMilliseconds, 900, 1500);
                 Assert.InRange((service.Runs[1] - service.Runs[0]).TotalMilliseconds, 450, 900);
             }
+
+            // A refused name leaves a half-built service whose finalizer must not throw.
+            var refused = new Thread(() => Assert.Throws<ArgumentNullException>(() => new SchedulerService("")));
+            refused.Start();
+            refused.Join();
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            lock (SchedulerService.DisposeFaults) Assert.Empty(SchedulerService.DisposeFaults);
         }
 
         private sealed class MipsLikeInstaller : Valvovio.ServiceProcess.ServiceInstaller

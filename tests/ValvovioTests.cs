@@ -315,25 +315,34 @@ namespace Valvovio.Tests
         {
             [Field(1)] public string Payer { get; set; }
             [Field(2)] [FieldConverter(ConverterKind.Date, "yyyyMMdd")] public DateTime Date { get; set; }
-            [Field(3)] public int Cents { get; set; }
+            [Field(3)] public decimal Amount { get; set; }
         }
 
         [Fact]
         public void StructuredFileWritesAndReadsRecords()
         {
             string file = Path.Combine(TestFiles.NewFolder(), "payments.txt");
-            using (var writer = new StructuredFileWriter<Payment>(file, false))
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("fi-FI");
+            try
             {
-                writer.Write(new[] { new Payment { Payer = "Oy Ab", Date = new DateTime(2027, 1, 31), Cents = 12345 }, new Payment { Payer = "Ky", Date = new DateTime(2026, 12, 1), Cents = 5 } });
+                using (var writer = new StructuredFileWriter<Payment>(file, false))
+                {
+                    writer.Write(new[] { new Payment { Payer = "Oy Ab", Date = new DateTime(2027, 1, 31), Amount = 150.75m }, new Payment { Payer = "Ky", Date = new DateTime(2026, 12, 1), Amount = 5 } });
+                }
+                Assert.Equal("Oy Ab;20270131;150,75", System.IO.File.ReadAllLines(file)[0]);
+                using (var reader = new StructuredFileReader<Payment>(file))
+                {
+                    var read = reader.ToList();
+                    Assert.Equal(2, read.Count);
+                    Assert.Equal(new DateTime(2027, 1, 31), read[0].Date);
+                    Assert.Equal(150.75m, read[0].Amount);
+                    Assert.Equal("Ky", read[1].Payer);
+                }
             }
-            Assert.Equal("Oy Ab;20270131;12345", System.IO.File.ReadAllLines(file)[0]);
-            using (var reader = new StructuredFileReader<Payment>(file))
+            finally
             {
-                var read = reader.ToList();
-                Assert.Equal(2, read.Count);
-                Assert.Equal(new DateTime(2027, 1, 31), read[0].Date);
-                Assert.Equal("Ky", read[1].Payer);
-                Assert.Equal(5, read[1].Cents);
+                CultureInfo.CurrentCulture = culture;
             }
             Assert.Throws<InvalidOperationException>(() => new StructuredFileWriter<Letter>(file, true));
         }

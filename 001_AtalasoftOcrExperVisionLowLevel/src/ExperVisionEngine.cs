@@ -36,7 +36,7 @@ namespace Atalasoft.Ocr.ExperVision
 		}
 
 		/// <summary>
-		/// The language of the text; Finnish, Swedish and German are known, any other reads as English.
+		/// The language of the text; Finnish is known, any other reads as English.
 		/// </summary>
 		public CultureInfo RecognitionCulture {
 			get { return m_culture ; }
@@ -119,8 +119,6 @@ namespace Atalasoft.Ocr.ExperVision
 			switch ( culture.TwoLetterISOLanguageName )
 			{
 				case "fi" : return RtkLanguage.Finnish ;
-				case "sv" : return RtkLanguage.Swedish ;
-				case "de" : return RtkLanguage.German ;
 				default : return RtkLanguage.English ;
 			}
 		}

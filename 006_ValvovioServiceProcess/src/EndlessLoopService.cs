@@ -199,7 +199,10 @@ namespace Valvovio.ServiceProcess
         {
             try
             {
-                _event.Close();
+                if (_event != null)
+                {
+                    _event.Close();
+                }
 
                 if (_thread != null && _thread.IsAlive)
                 {

@@ -143,7 +143,10 @@ namespace Valvovio.ServiceProcess
         {
             try
             {
-                this._timer.Dispose();
+                if (this._timer != null)
+                {
+                    this._timer.Dispose();
+                }
                 if (this._workerThread != null && this._workerThread.IsAlive)
                 {
                     this._workerThread.Join();

@@ -39,10 +39,9 @@ namespace Valvovio.ExtensionMethods {
             if (writer == null) {
                 throw new ArgumentNullException("writer");
             }
-            // A multiple of three keeps each chunk's base64 free of padding in the middle.
-            Byte[] buffer = new Byte[BUFFER_SIZE * 3];
+            Byte[] buffer = new Byte[BUFFER_SIZE];
             Int32 bytesRead;
-            while ((bytesRead = ReadFull(input, buffer)) > 0) {
+            while ((bytesRead = input.Read(buffer, 0, buffer.Length)) > 0) {
                 writer.WriteBase64(buffer, 0, bytesRead);
             }
 
@@ -89,15 +88,6 @@ namespace Valvovio.ExtensionMethods {
             }
             request.GetResponse().Close();
 
-        }
-
-        private static Int32 ReadFull(Stream input, Byte[] buffer) {
-            Int32 total = 0;
-            Int32 bytesRead;
-            while (total < buffer.Length && (bytesRead = input.Read(buffer, total, buffer.Length - total)) > 0) {
-                total += bytesRead;
-            }
-            return total;
         }
 
     }

@@ -7,9 +7,7 @@ namespace Valvovio.IO {
     /// </summary>
     [Obsolete("Use classes from Valvovio.Data.Csv instead.")]
     public enum RecordAlign {
-        None,
-        Left,
-        Right
+        None
     }
 
     /// <summary>
@@ -26,10 +24,7 @@ namespace Valvovio.IO {
     /// </summary>
     [Obsolete("Use classes from Valvovio.Data.Csv instead.")]
     public enum RecordCondition {
-        None,
-        BeginsWith,
-        EndsWith,
-        Contains
+        None
     }
 
 }

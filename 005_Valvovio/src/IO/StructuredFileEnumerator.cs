@@ -83,9 +83,9 @@ namespace Valvovio.IO
 			}
 			if (attrs.Length == 1 && attrs[0].TypeConverter != null)
 			{
-				return ((TypeConverter)Activator.CreateInstance(attrs[0].TypeConverter)).ConvertFromInvariantString(value);
+				return ((TypeConverter)Activator.CreateInstance(attrs[0].TypeConverter)).ConvertFromString(value);
 			}
-			return TypeDescriptor.GetConverter(prop.PropertyType).ConvertFromInvariantString(value);
+			return TypeDescriptor.GetConverter(prop.PropertyType).ConvertFromString(value);
 		}
 		
 		public void Reset()

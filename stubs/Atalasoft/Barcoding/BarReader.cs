@@ -11,9 +11,7 @@ namespace Atalasoft.Barcoding
 	{
 		None = 0,
 		East = 1,
-		South = 2,
-		West = 4,
-		North = 8
+		South = 2
 	}
 
 	[Flags]
@@ -50,7 +48,7 @@ namespace Atalasoft.Barcoding
 			_image = image;
 		}
 
-		/// <summary>Reads every barcode of the wanted symbologies; East and South read the image as it is, West and North also turned half round.</summary>
+		/// <summary>Reads every barcode of the wanted symbologies; East and South read the image as it is.</summary>
 		public BarCode[] ReadBars(ReadOpts options)
 		{
 			if (options == null) throw new ArgumentNullException("options");
@@ -65,11 +63,6 @@ namespace Atalasoft.Barcoding
 			{
 				if ((options.Direction & (Directions.East | Directions.South)) != 0)
 					Add(result, reader.DecodeMultiple(bitmap));
-				if ((options.Direction & (Directions.West | Directions.North)) != 0)
-				{
-					bitmap.RotateFlip(RotateFlipType.Rotate180FlipNone);
-					Add(result, reader.DecodeMultiple(bitmap));
-				}
 			}
 			return result.ToArray();
 		}

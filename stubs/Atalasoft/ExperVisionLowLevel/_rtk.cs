@@ -310,8 +310,6 @@ namespace Atalasoft.Ocr.ExperVisionLowLevel
 		{
 			var names = new List<string>();
 			if ((language & 1024) != 0) names.Add("fin");
-			if ((language & 512) != 0) names.Add("swe");
-			if ((language & 4) != 0) names.Add("deu");
 			if ((language & 1) != 0 || names.Count == 0) names.Add("eng");
 			return string.Join("+", names);
 		}

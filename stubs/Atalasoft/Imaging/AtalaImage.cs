@@ -14,7 +14,6 @@ namespace Atalasoft.Imaging
 		Undefined,
 		Pixel1bppIndexed,
 		Pixel8bppIndexed,
-		Pixel8bppGrayscale,
 		Pixel24bppBgr,
 		Pixel32bppBgra
 	}
@@ -72,7 +71,7 @@ namespace Atalasoft.Imaging
 			return (Bitmap)_bitmap.Clone();
 		}
 
-		/// <summary>A new image of the same pixels in another format; 8-bit indexed gets a gray palette.</summary>
+		/// <summary>A new image of the same pixels as 8-bit indexed with a gray palette.</summary>
 		public AtalaImage GetChangedPixelFormat(PixelFormat format)
 		{
 			byte[] gray = GetGray();
@@ -86,8 +85,6 @@ namespace Atalasoft.Imaging
 					indexed.Palette = palette;
 					WritePixels(indexed, gray, 1);
 					return new AtalaImage(indexed);
-				case PixelFormat.Pixel24bppBgr:
-					return FromGray(gray, Width, Height);
 				default:
 					throw new ImageException("Pixel format " + format + " is not supported.");
 			}
@@ -150,10 +147,6 @@ namespace Atalasoft.Imaging
 	public class ImageException : Exception
 	{
 		public ImageException(string message) : base(message)
-		{
-		}
-
-		public ImageException(string message, Exception innerException) : base(message, innerException)
 		{
 		}
 	}

@@ -4,17 +4,15 @@ using System;
 
 namespace Atalasoft.Imaging
 {
-	/// <summary>An image acquired from a source, with what reloads it (may be null).</summary>
+	/// <summary>An image acquired from a source; the reloader is not kept.</summary>
 	public class ImageSourceNode
 	{
 		public ImageSourceNode(AtalaImage image, object reloader)
 		{
 			Image = image;
-			Reloader = reloader;
 		}
 
 		public AtalaImage Image { get; private set; }
-		public object Reloader { get; private set; }
 	}
 
 	public abstract class RandomAccessImageSource : IDisposable
