@@ -79,8 +79,8 @@ namespace Atalasoft.Ocr.ExperVision
 				{
 					var lines = new List<OcrLine> () ;
 					foreach ( RtkLine line in region.Lines )
-						lines.Add ( new OcrLine ( line.Text, line.Bounds ) ) ;
-					regions.Add ( new OcrTextRegion ( region.Bounds, lines ) ) ;
+						lines.Add ( new OcrLine ( line.Text ) ) ;
+					regions.Add ( new OcrTextRegion ( lines ) ) ;
 				}
 				return new OcrPage ( regions ) ;
 			}

@@ -121,14 +121,12 @@ namespace Expera
                 byte[] pdf = Base64(letter, "/kirje/runko/skannattu/kuva");
                 if (pdf == null)
                     throw new FormatException("The scanned letter has no pdf.");
-                File.WriteAllBytes(Path.Combine(inbox, name + ".pdf"), CheckPdf(pdf));
                 string barcode = Text(letter, "/kirje/runko/skannattu/viivakoodi");
+                if (barcode.Length > 0 && !Regex.IsMatch(barcode, "^\\d{54}$"))
+                    throw new FormatException("The barcode is not 54 digits.");
+                File.WriteAllBytes(Path.Combine(inbox, name + ".pdf"), CheckPdf(pdf));
                 if (barcode.Length > 0)
-                {
-                    if (!Regex.IsMatch(barcode, "^\\d{54}$"))
-                        throw new FormatException("The barcode is not 54 digits.");
                     File.WriteAllText(Path.Combine(inbox, name + ".barcode"), barcode);
-                }
                 return 1;
             }
             throw new FormatException("Unknown application '" + application + "'.");

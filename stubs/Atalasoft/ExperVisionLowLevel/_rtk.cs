@@ -346,20 +346,21 @@ namespace Atalasoft.Ocr.ExperVisionLowLevel
 				int left = int.Parse(c[6], CultureInfo.InvariantCulture), top = int.Parse(c[7], CultureInfo.InvariantCulture);
 				int width = int.Parse(c[8], CultureInfo.InvariantCulture), height = int.Parse(c[9], CultureInfo.InvariantCulture);
 				int confidence = (int)Math.Max(0, double.Parse(c[10], CultureInfo.InvariantCulture));
+				atalabar box = Box(left, top, left + width, top + height);
 				if (key != lineKey)
 				{
 					atalabba* line = (atalabba*)Allocate(sizeof(atalabba));
 					line->block = int.Parse(c[2], CultureInfo.InvariantCulture);
-					line->box = Box(left, top, left + width, top + height);
+					line->box = box;
 					if (last == null) first = line; else last->next = line;
 					last = line;
 					lastWord = null;
 					lineKey = key;
 				}
-				atalabbb* word = NewWord(c[11].Trim(), Box(left, top, left + width, top + height), height, confidence);
+				atalabbb* word = NewWord(c[11].Trim(), box, height, confidence);
 				if (lastWord == null) last->words = word; else lastWord->next = word;
 				lastWord = word;
-				last->box = Box(Math.Min(last->box.left, left), Math.Min(last->box.top, top), Math.Max(last->box.right, left + width), Math.Max(last->box.bottom, top + height));
+				last->box = Box(Math.Min(last->box.left, box.left), Math.Min(last->box.top, box.top), Math.Max(last->box.right, box.right), Math.Max(last->box.bottom, box.bottom));
 			}
 			return first;
 		}

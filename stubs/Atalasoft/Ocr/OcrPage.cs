@@ -1,6 +1,5 @@
 // Stand-in for Atalasoft DotImage's OCR results and preprocessing options.
 using System.Collections.Generic;
-using System.Drawing;
 
 namespace Atalasoft.Ocr
 {
@@ -16,17 +15,11 @@ namespace Atalasoft.Ocr
 
 	public abstract class OcrRegion
 	{
-		protected OcrRegion(Rectangle bounds)
-		{
-			Bounds = bounds;
-		}
-
-		public Rectangle Bounds { get; private set; }
 	}
 
 	public class OcrTextRegion : OcrRegion
 	{
-		public OcrTextRegion(Rectangle bounds, IList<OcrLine> lines) : base(bounds)
+		public OcrTextRegion(IList<OcrLine> lines)
 		{
 			Lines = new List<OcrLine>(lines);
 		}
@@ -36,14 +29,12 @@ namespace Atalasoft.Ocr
 
 	public class OcrLine
 	{
-		public OcrLine(string text, Rectangle bounds)
+		public OcrLine(string text)
 		{
 			Text = text;
-			Bounds = bounds;
 		}
 
 		public string Text { get; private set; }
-		public Rectangle Bounds { get; private set; }
 	}
 
 	/// <summary>What the engine does to an image before recognition.</summary>
