@@ -47,6 +47,7 @@ namespace Valvovio.Tests
         [Fact]
         public void OcrTranslatorFindsOneReferenceNumber()
         {
+            var watch = System.Diagnostics.Stopwatch.StartNew();
             using (var engine = new OcrTranslatorEngine())
             {
                 var document = new InvoiceDocument();
@@ -64,11 +65,14 @@ namespace Valvovio.Tests
                     engine.Translate(pdf, two);
                 Assert.Null(two.BankReferenceNumber);
             }
+            // Dispose shuts the engine down only 30 seconds after it started.
+            Assert.True(watch.Elapsed.TotalSeconds >= 30, watch.Elapsed.ToString());
         }
 
         [Fact]
         public void VirtualBarcodeTranslatorReadsThePrintedCode()
         {
+            var watch = System.Diagnostics.Stopwatch.StartNew();
             using (var engine = new VirtualBarcodeOcrTranslatorEngine())
             {
                 var document = new InvoiceDocument();
@@ -76,22 +80,26 @@ namespace Valvovio.Tests
                     engine.Translate(pdf, document);
                 Assert.Equal(ValvovioTests.Barcode, document.VirtualBarcode);
                 Assert.Equal(ValvovioTests.Barcode, document.Barcode);
+                // The printed barcode with the same digits confirms it.
+                using (var pdf = Pdf("invoice.pdf"))
+                    new BarcodeTranslatorEngine().Translate(pdf, document);
+                Assert.Equal(ValvovioTests.Barcode, document.Barcode);
             }
+            Assert.True(watch.Elapsed.TotalSeconds >= 30, watch.Elapsed.ToString());
         }
 
         [Fact]
         public void PdfImageSourceGivesFramesInOrder()
         {
-            using (var source = new PdfImageSource(Pdf("middle.pdf"), 50) { CloseInput = true })
+            using (var source = new PdfImageSource(Pdf("middle.pdf")) { CloseInput = true })
             {
                 Assert.Equal(3, source.TotalImages);
                 var heights = new System.Collections.Generic.List<int>();
                 while (source.HasMoreImages())
                     using (var image = source.AcquireNext())
                         heights.Add(image.Height);
-                // Pages of 1754, 1000 and 800 pixels at 150 dpi; the decoder that reads them may
-                // be one of another resolution registered earlier.
-                Assert.Equal(new[] { 1754, 1000, 800 }, heights.Select(h => (int)Math.Round(h * 1754.0 / heights[0])).ToArray());
+                // Pages of 1754, 1000 and 800 pixels at the default 150 dpi.
+                Assert.Equal(new[] { 1754, 1000, 800 }, heights);
                 source.Reset();
                 using (var image = source.AcquireNext())
                     Assert.Equal(heights[0], image.Height);

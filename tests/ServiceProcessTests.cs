@@ -54,6 +54,7 @@ namespace Valvovio.Tests
             Assert.Equal("Information: Service " + service.ServiceName + " is starting.", messages.First());
             Assert.Equal("Information: Service " + service.ServiceName + " stopped succesfully.", messages.Last());
             Assert.Equal(8, messages.Length);
+            Assert.False(default(Valvovio.ServiceProcess.SessionChangeDescription).Equals("x"));
 
             var failing = new PlainService(NewServiceName()) { FailStart = true };
             Assert.Throws<InvalidOperationException>(() => failing.Start());
@@ -115,7 +116,8 @@ namespace Valvovio.Tests
             service.Add(watcher, "inbox");
             var ex = Assert.Throws<ArgumentException>(() => service.Add(new FileSystemWatcher(dir, "*.xml"), "again"));
             Assert.Equal("Could not add directory '" + dir + "' with filter '*.xml' to list of watched objects because is it is already monitored.", ex.Message);
-            service.Add(new FileSystemWatcher(dir, "*.pdf"), "pdf");
+            var pdf = new FileSystemWatcher(dir, "*.pdf");
+            service.Add(pdf, "pdf");
             Assert.Equal(2, service.Count);
             Assert.Equal("inbox", service[watcher]);
             string value;
@@ -138,6 +140,13 @@ namespace Valvovio.Tests
             Assert.Contains("inbox Created a.xml", service.Seen());
             Assert.True(renamed());
             Assert.DoesNotContain(service.Seen(), e => e.StartsWith("pdf"));
+            // A watcher removed and added again raises each event once.
+            service.Remove(pdf);
+            service.Add(pdf, "pdf again");
+            File.WriteAllText(Path.Combine(dir, "d.pdf"), "x");
+            TestFiles.WaitFor(() => service.Seen().Contains("pdf again Created d.pdf"), 5);
+            Thread.Sleep(300);
+            lock (service.Events) Assert.Single(service.Events, e => e == "pdf again Created d.pdf");
 
             service.Stop();
             Assert.Equal(0, service.Count);
@@ -151,6 +160,7 @@ namespace Valvovio.Tests
         {
             public readonly List<DateTime> Runs = new List<DateTime>();
             public bool Finished;
+            public bool FailFirst;
             public SchedulerService() : this(NewServiceName()) { }
             public SchedulerService(string name) : base(name, ExecuteMode.Immediate) { }
             // The test host swallows a finalizer's exception that would end a real process.
@@ -166,6 +176,8 @@ namespace Valvovio.Tests
             protected override void ExecuteWork()
             {
                 lock (Runs) Runs.Add(DateTime.Now);
+                if (FailFirst && Runs.Count == 1)
+                    throw new InvalidOperationException("failed run");
                 Finished = false;
                 Thread.Sleep(200);
                 Finished = true;
@@ -196,6 +208,14 @@ namespace Valvovio.Tests
             GC.Collect();
             GC.WaitForPendingFinalizers();
             lock (SchedulerService.DisposeFaults) Assert.Empty(SchedulerService.DisposeFaults);
+
+            // A failed run is logged and the next one still comes.
+            DiagnosticsTests.UseLocalEventLog();
+            var failing = new SchedulerService { FailFirst = true };
+            failing.Start();
+            Assert.True(TestFiles.WaitFor(() => { lock (failing.Runs) return failing.Runs.Count >= 2; }, 5));
+            failing.Stop();
+            Assert.Contains(DiagnosticsTests.EventLogMessages(failing.ServiceName), m => m.StartsWith("Error: System.InvalidOperationException: failed run"));
         }
 
         private sealed class MipsLikeInstaller : Valvovio.ServiceProcess.ServiceInstaller

@@ -77,6 +77,10 @@ namespace Valvovio.Tests
             Assert.False(FinInvoiceBarcode.IsValid(Barcode.Substring(0, 53) + "8"));
             Assert.Throws<ArgumentException>(() => new FinInvoiceBarcode("3" + Barcode.Substring(1)));
             Assert.Throws<ArgumentNullException>(() => new FinInvoiceBarcode(""));
+            // Zeros in the due date field: no due date.
+            string noDueDate = Barcode.Substring(0, 43) + "0000000000";
+            noDueDate += Checksum.CalculateModulus137(noDueDate);
+            Assert.Equal(DateTime.MinValue, new FinInvoiceBarcode(noDueDate).DueDate);
         }
 
         [Fact]
@@ -98,6 +102,10 @@ namespace Valvovio.Tests
             Assert.Throws<RegionMismatchException>(() => a + us);
             Assert.Throws<RegionMismatchException>(() => Money.Sum(new[] { a, us }));
             Assert.Throws<ArgumentException>(() => new Money(1m, new CultureInfo("en")));
+            var sv = new Money(10.5m, new CultureInfo("sv-FI"));
+            Assert.Equal(a, sv);
+            Assert.Equal(a.GetHashCode(), sv.GetHashCode());
+            Assert.Equal("es-AR", new Money(1m, new RegionInfo("AR")).Culture.Name);
         }
 
         public enum Color { Red, Green }
@@ -114,6 +122,7 @@ namespace Valvovio.Tests
             [IniProperty] public Guid Id { get; set; }
             [IniProperty("Farbe")] public Color Color { get; set; }
             [IniProperty] public int Count { get; set; }
+            [IniProperty] public double Rate { get; set; }
         }
 
         public class IniServer
@@ -124,17 +133,30 @@ namespace Valvovio.Tests
         [Fact]
         public void IniSerializerWritesAndReadsBack()
         {
-            var item = new IniSettings { General = new IniGeneral { Id = Guid.NewGuid(), Color = Color.Green, Count = 42 } };
+            var item = new IniSettings { General = new IniGeneral { Id = Guid.NewGuid(), Color = Color.Green, Count = 42, Rate = 1.5 } };
             item.Servers.Add(new IniServer { Url = new Uri("http://localhost/a?x=1") });
             item.Servers.Add(new IniServer { Url = new Uri("http://localhost/b") });
             var writer = new StringWriter();
-            new IniSerializer(typeof(IniSettings)).Serialize(writer, item);
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("fi-FI");
+            try
+            {
+                new IniSerializer(typeof(IniSettings)).Serialize(writer, item);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
             Assert.Contains("Farbe = Green", writer.ToString());
+            var empty = new StringWriter();
+            new IniSerializer(typeof(IniSettings)).Serialize(empty, new IniSettings());
+            Assert.Equal("", empty.ToString());
 
             var read = (IniSettings)new IniSerializer(typeof(IniSettings)).Deserialize(new StringReader(writer.ToString()));
             Assert.Equal(item.General.Id, read.General.Id);
             Assert.Equal(Color.Green, read.General.Color);
             Assert.Equal(42, read.General.Count);
+            Assert.Equal(1.5, read.General.Rate);
             Assert.Equal(new[] { "http://localhost/a?x=1", "http://localhost/b" }, read.Servers.Select(s => s.Url.ToString()).ToArray());
 
             var ex = Assert.Throws<IniException>(() => new IniSerializer(typeof(IniSettings)).Deserialize(new StringReader("; settings\n[General]\nCount = many\n")));
@@ -161,6 +183,32 @@ namespace Valvovio.Tests
             Assert.Throws<KeyNotFoundException>(() => cache.GetItem("b"));
             cache.Dispose();
             Assert.Throws<ObjectDisposedException>(() => cache.GetItem("a"));
+
+            // Threads that set the same new keys at once: each key is added by one of them.
+            var shared = new NumberCache();
+            var faults = new List<Exception>();
+            int added = 0;
+            var barrier = new System.Threading.Barrier(4);
+            var threads = Enumerable.Range(0, 4).Select(t => new System.Threading.Thread(() =>
+            {
+                for (int i = 0; i < 1000; i++)
+                {
+                    barrier.SignalAndWait();
+                    try
+                    {
+                        if (shared.SetItem(i.ToString(CultureInfo.InvariantCulture), t))
+                            System.Threading.Interlocked.Increment(ref added);
+                    }
+                    catch (Exception e)
+                    {
+                        lock (faults) faults.Add(e);
+                    }
+                }
+            })).ToList();
+            threads.ForEach(thread => thread.Start());
+            threads.ForEach(thread => thread.Join());
+            Assert.Empty(faults);
+            Assert.Equal(1000, added);
         }
 
         [Fact]
@@ -329,12 +377,14 @@ namespace Valvovio.Tests
                 using (var writer = new StructuredFileWriter<Payment>(file, false))
                 {
                     writer.Write(new[] { new Payment { Payer = "Oy Ab", Date = new DateTime(2027, 1, 31), Amount = 150.75m }, new Payment { Payer = "Ky", Date = new DateTime(2026, 12, 1), Amount = 5 } });
+                    writer.Write(new Payment { Date = new DateTime(2027, 2, 1), Amount = 1 });
                 }
                 Assert.Equal("Oy Ab;20270131;150,75", System.IO.File.ReadAllLines(file)[0]);
+                Assert.Equal(";20270201;1", System.IO.File.ReadAllLines(file)[2]);
                 using (var reader = new StructuredFileReader<Payment>(file))
                 {
                     var read = reader.ToList();
-                    Assert.Equal(2, read.Count);
+                    Assert.Equal(3, read.Count);
                     Assert.Equal(new DateTime(2027, 1, 31), read[0].Date);
                     Assert.Equal(150.75m, read[0].Amount);
                     Assert.Equal("Ky", read[1].Payer);

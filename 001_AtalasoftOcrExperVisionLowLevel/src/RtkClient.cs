@@ -113,7 +113,6 @@ namespace Atalasoft.Ocr.ExperVisionLowLevel
 			{
 				case RtkLanguage.ChineseSimplified : 
 				case RtkLanguage.ChineseTraditional : 
-				case RtkLanguage.Polynesian : 
 					return true ;
 				default :
 					return false ;
@@ -301,8 +300,8 @@ namespace Atalasoft.Ocr.ExperVisionLowLevel
 			}
 			set { 
 				// Reference comparison, so an equal but distinct string is still pushed to the
-				// engine. This setter does not check m_isopen.
-				if ( (object) value != (object) m_dictionary ) 
+				// engine. Like the other setters it is not pushed while closed.
+				if ( m_isopen && (object) value != (object) m_dictionary ) 
 				{
 					sbyte* newValue = _rtk.ToInternalCString ( value ) ;
 					_rtk.SetUserDictionary ( m_owner, m_session, newValue ) ; 

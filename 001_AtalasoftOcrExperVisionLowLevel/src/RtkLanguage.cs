@@ -6,7 +6,7 @@ namespace Atalasoft.Ocr.ExperVisionLowLevel
 	public enum RtkLanguage
 	{
 		/// <summary>
-		/// Single-bit values. The three highest select double-byte text handling.
+		/// Single-bit values. The two highest select double-byte text handling.
 		/// </summary>
 		ChineseTraditional = 32768,
 		ChineseSimplified = 16384,

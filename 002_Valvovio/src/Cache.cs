@@ -85,14 +85,15 @@ namespace Valvovio
 				if (_dictionary == null) throw new ObjectDisposedException("Cache");
 
 				// Upgrading to writer can briefly release the lock, so another writer may add the
-				// same key first and Add then throws.
+				// same key first; the key is looked up again under the writer lock.
 				if (_dictionary.ContainsKey(key) == false)
 				{
 					LockCookie cookie = _lock.UpgradeToWriterLock(-1);
 					try
 					{
-						_dictionary.Add(key, value);
-						return true;
+						bool added = !_dictionary.ContainsKey(key);
+						_dictionary[key] = value;
+						return added;
 					}
 					finally
 					{

@@ -102,11 +102,13 @@ namespace Valvovio
 			// Moving the cursor to column zero lets the same row be rewritten in place, for
 			// progress output.
 			System.Console.CursorLeft = 0;
-			// PadRight takes a total width, so the padding ends up at WindowWidth minus text
-			// length, not the full window; text longer than that is written as is.
-			System.Console.Write(text.PadRight(System.Console.WindowWidth - text.Length, ' '));
-			// Leaving the cursor right after the text lets the next write continue on this row.
-			System.Console.CursorLeft = text.Length;
+			// PadRight takes a total width: the row is padded to the last column but one, so a
+			// longer previous row is cleared and the cursor stays on this row; longer text is
+			// written as is.
+			System.Console.Write(text.PadRight(System.Console.WindowWidth - 1, ' '));
+			// Leaving the cursor right after the text lets the next write continue on this row; text
+			// wider than the buffer ends on a later row.
+			System.Console.CursorLeft = text.Length % System.Console.BufferWidth;
 		}
 	}
 }

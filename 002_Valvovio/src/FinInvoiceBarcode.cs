@@ -72,9 +72,9 @@ namespace Valvovio
 			// Amount is stored in cents; "00012345" becomes 123.45.
 			_amount = decimal.Parse(parts[3], NumberFormatInfo.InvariantInfo) / 100M;
 			_reference = new FinBankReferenceNumber(parts[4]);
-			// Throws FormatException if the six digits are not a real date, because IsValid does
-			// not check the date field.
-			_dueDate = DateTime.ParseExact(parts[5], "yyMMdd", DateTimeFormatInfo.InvariantInfo);
+			// IsValid does not check the date field; six digits that are not a real date, such as
+			// 000000 for no due date, leave DueDate at DateTime.MinValue.
+			DateTime.TryParseExact(parts[5], "yyMMdd", DateTimeFormatInfo.InvariantInfo, DateTimeStyles.None, out _dueDate);
 		}
 
 		/// <summary>

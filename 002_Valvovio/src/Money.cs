@@ -65,8 +65,9 @@ namespace Valvovio
                 throw new ArgumentException(string.Format(CultureInfo.InvariantCulture, "Culture ID {0} is a neutral culture; only specific cultures supported.", culture.LCID));
             _value = value;
             _culture = culture;
-            // RegionInfo requires a specific culture to initialize.
-            _region = new RegionInfo(_culture.LCID);
+            // RegionInfo requires a specific culture to initialize; its name serves also where
+            // the LCID is a shared custom one.
+            _region = new RegionInfo(_culture.Name);
         }
 
         private decimal _value;
@@ -85,8 +86,8 @@ namespace Valvovio
             CultureInfo culture;
             try
             {
-                // A two-letter region name such as "GB" becomes "-gb", so the substring search
-                // below matches "en-gb" but not a culture whose language part merely contains
+                // A two-letter region name such as "GB" becomes "-gb", so the search below
+                // matches "en-gb" but not a culture whose language or script part merely contains
                 // "gb". The first specific culture enumerated wins, so a region shared by several
                 // languages gets whichever of them comes first.
                 string name = region.Name.ToLowerInvariant();
@@ -94,7 +95,7 @@ namespace Valvovio
                     name = "-" + name;
                 foreach (CultureInfo ci in CultureInfo.GetCultures(CultureTypes.SpecificCultures))
                 {
-                    if (ci.Name.ToLowerInvariant().IndexOf(name, StringComparison.OrdinalIgnoreCase) > -1)
+                    if (ci.Name.ToLowerInvariant().EndsWith(name, StringComparison.OrdinalIgnoreCase))
                     {
                         culture = ci;
                         return culture;
@@ -182,8 +183,8 @@ namespace Valvovio
         /// <returns></returns>
         public override int GetHashCode()
         {
-            // The cast truncates toward zero, so 12.75 and 12.10 both contribute 12 to the hash.
-            return _culture.GetHashCode() ^ (int)_value;
+            // Region and value, the same as Equals compares.
+            return _region.GetHashCode() ^ _value.GetHashCode();
         }
 
         // Let's make sure we don't try to do mathematical 

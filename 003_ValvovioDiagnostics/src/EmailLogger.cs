@@ -53,8 +53,7 @@ namespace Valvovio.Diagnostics {
 			// Every flag in level must be enabled for the mail to be sent.
 			if((_logLevel & level) == level) {
 				// A new client per entry; Host is set below, overriding any configured default.
-				SmtpClient client = new SmtpClient();
-
+				using(SmtpClient client = new SmtpClient())
 				using(MailMessage mailMessage = new MailMessage()) {
 					mailMessage.From = new MailAddress(_sender);
 					mailMessage.Subject = _subject;

@@ -190,7 +190,7 @@ namespace Valvovio.Imaging.Translators
 				{
 					if (Barcode == null)
 						Barcode = code;
-					else
+					else if (Barcode != code)
 					{
 						// Two distinct qualifying barcodes clear Barcode and return false, even if
 						// one was set from an earlier frame or the virtual barcode.

@@ -21,15 +21,16 @@ namespace Valvovio.Imaging.Translators
 	{
 		private ExperVisionEngine _engine;
 		private DateTime _initTime;
+		private PdfDecoder _decoder;
 
 		/// <summary>
-		/// Registers a 300 dpi PDF decoder globally; every construction adds another one and none
-		/// is ever removed.
+		/// Registers a 300 dpi PDF decoder globally for the lifetime of this engine; Dispose removes
+		/// it again.
 		/// </summary>
 		public OcrTranslatorEngine()
 		{
-			var dec = new PdfDecoder() { Resolution = 300 };
-			RegisteredDecoders.Decoders.Add(dec);
+			_decoder = new PdfDecoder() { Resolution = 300 };
+			RegisteredDecoders.Decoders.Add(_decoder);
 		}
 
 		/// <summary>
@@ -113,10 +114,12 @@ namespace Valvovio.Imaging.Translators
 			AtalaImage r = thresholding.Apply(a).Image;
 
 			ImageCommand cpu = new DustAndScratchRemovalCommand(1, 2, 12.2);
-			r = cpu.Apply(r).Image;
+			using (AtalaImage thresholded = r)
+				r = cpu.Apply(thresholded).Image;
 
 			if (r.PixelFormat != PixelFormat.Pixel8bppIndexed)
-				r = r.GetChangedPixelFormat(PixelFormat.Pixel8bppIndexed);
+				using (AtalaImage despeckled = r)
+					r = despeckled.GetChangedPixelFormat(PixelFormat.Pixel8bppIndexed);
 
 			return r;
 		}
@@ -194,8 +197,9 @@ namespace Valvovio.Imaging.Translators
 
 			try
 			{
-				// The preprocessed image passed to the engine is never disposed here.
-				page = _engine.Recognize(ProcessImageForOcr(image));
+				// The preprocessed image is disposed once the engine has read it.
+				using (AtalaImage processed = ProcessImageForOcr(image))
+					page = _engine.Recognize(processed);
 
 				foreach (OcrRegion r in page.Regions)
 				{
@@ -241,16 +245,18 @@ namespace Valvovio.Imaging.Translators
 				// Dispose waits until at least 30 seconds have passed since the engine was
 				// initialized, before shutting it down.
 				var shutDownTime = new TimeSpan(0, 0, 30) - (DateTime.Now - _initTime);
-				// Milliseconds is only the 0-999 component, not the total; 12.5 s remaining gives
-				// 500 ms of sleep.
-				if (shutDownTime.Milliseconds > 0)
-					Thread.Sleep(shutDownTime.Milliseconds);
+				// TotalMilliseconds is the whole remaining time; 12.5 s remaining gives 12500 ms of
+				// sleep.
+				if (shutDownTime.TotalMilliseconds > 0)
+					Thread.Sleep(shutDownTime);
 
 				_engine.ShutDown();
 				_engine.Dispose();
 				_engine = null;
 			}
 
+			RegisteredDecoders.Decoders.Remove(_decoder);
+			_decoder.Dispose();
 			GC.SuppressFinalize(this);
 		}
 

@@ -61,8 +61,9 @@ namespace Valvovio.Imaging.Translators
 
 		protected override void LowLevelDispose()
 		{
-			// Disposes the stream regardless of CloseInput.
-			_stream.Dispose();
+			// Disposes the stream only when CloseInput is set, as Dispose does.
+			if (_closeInput)
+				_stream.Dispose();
 		}
 
 		protected override bool LowLevelFlushOnReset()

@@ -134,10 +134,6 @@ namespace Valvovio.ServiceProcess
         
         private void Endlessloop()
         {
-            // Clears a signal left over from the previous stop or pause; without it the new thread
-            // would see it and exit at once.
-            _event.Reset();
-
             // WaitOne returns true when signaled, which ends the loop, and false when the interval
             // elapsed. Example: interval 60000 with Execute taking 5 s gives one call about every
             // 65 s.
@@ -187,7 +183,10 @@ namespace Valvovio.ServiceProcess
         private void CreateThread()
         {
             // A new thread on every start and resume; pause and stop join it and drop the
-            // reference.
+            // reference. A signal left over from the previous stop or pause is cleared before the
+            // thread starts, so a stop that comes at once is kept and the new thread does not see
+            // the old one.
+            _event.Reset();
             _thread = new Thread(Endlessloop);
             _thread.Start();
         }
@@ -199,14 +198,16 @@ namespace Valvovio.ServiceProcess
         {
             try
             {
+                // A loop still waiting is signaled and joined before the event is closed.
+                if (_thread != null && _thread.IsAlive)
+                {
+                    _event.Set();
+                    _thread.Join();
+                }
+
                 if (_event != null)
                 {
                     _event.Close();
-                }
-
-                if (_thread != null && _thread.IsAlive)
-                {
-                    _thread.Join();
                 }
             }
             finally

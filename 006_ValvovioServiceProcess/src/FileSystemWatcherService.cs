@@ -388,8 +388,12 @@ namespace Valvovio.ServiceProcess
                 throw new ArgumentNullException("key");
             }
 
-            // Drops only the entry; the watcher keeps its EnableRaisingEvents value and its
-            // handlers.
+            // Drops the entry and detaches the handlers Add attached; the watcher keeps its
+            // EnableRaisingEvents value.
+            key.Changed -= OnChange;
+            key.Created -= OnChange;
+            key.Deleted -= OnChange;
+            key.Renamed -= OnRenamed;
             return _watchers.Remove(key);
         }
 
@@ -463,7 +467,10 @@ namespace Valvovio.ServiceProcess
         /// </summary>
         public void Clear()
         {
-            // Empties the dictionary only; the watchers and their handlers are left as they are.
+            // Every watcher is removed as Remove does it, so its handlers are detached too; the
+            // watchers keep their EnableRaisingEvents value.
+            foreach (var key in new List<FileSystemWatcher>(Keys))
+                Remove(key);
             _watchers.Clear();
         }
 

@@ -71,9 +71,9 @@ namespace Valvovio.ServiceProcess
         /// </returns>
         public override bool Equals(object obj)
         {
-            // A null argument is not equal. Any object other than a boxed SessionChangeDescription
-            // makes the cast below throw InvalidCastException.
-            if (obj == null)
+            // A null argument, or any object other than a boxed SessionChangeDescription, is not
+            // equal.
+            if (!(obj is SessionChangeDescription))
             {
                 return false;
             }

@@ -102,7 +102,16 @@ namespace Valvovio.ServiceProcess
 
         private void TaskThreadProc()
         {
-            this.ExecuteWork();
+            // A failed run is logged like a failed Execute of the loop service, and the next run
+            // is still scheduled.
+            try
+            {
+                this.ExecuteWork();
+            }
+            catch (Exception e)
+            {
+                LogMessage(EventLogEntryType.Error, "{0}", e.ToString());
+            }
             SetNextRuntime();
         }
 

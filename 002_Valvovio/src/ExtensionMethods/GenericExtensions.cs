@@ -30,7 +30,7 @@ namespace Valvovio.ExtensionMethods
                 throw new ArgumentNullException("items");
 
             foreach (var item in items)
-                if (item.Equals(value)) return true;
+                if (Equals(item, value)) return true;
 
             return false;
         }

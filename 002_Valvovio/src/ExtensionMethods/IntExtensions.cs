@@ -21,9 +21,9 @@ namespace Valvovio.ExtensionMethods
 		/// </returns>
 		public static Double Average(this int[] values)
 		{
-			// Empty array divides zero by zero and yields NaN; a null array throws. The int total
-			// can overflow on large sums without an error.
-			int total = 0;
+			// Empty array divides zero by zero and yields NaN; a null array throws. The total is
+			// a long, so large sums do not overflow.
+			long total = 0;
 			foreach (int value in values)
 			{
 				total += value;

@@ -163,13 +163,15 @@ namespace Valvovio.ExtensionMethods
                 throw new ArgumentNullException("separator");
 
             var builder = new StringBuilder();
+            var first = true;
             foreach (var value in collection)
             {
-                // The separator depends on the builder's length, not on position, so leading null
-                // or empty elements add no separator: { "", "a" } joins to "a".
-                if (builder.Length > 0)
+                // The separator goes before every element but the first, so null or empty
+                // elements keep their places: { "", "a" } joins to ",a".
+                if (!first)
                     builder.Append(separator);
 
+                first = false;
                 builder.Append(value);
             }
             return builder.ToString();
@@ -262,9 +264,10 @@ namespace Valvovio.ExtensionMethods
             if (value == null)
                 throw new ArgumentNullException("value");
 
-            // Below 4 there is no room for text plus an ellipsis, so part of "..." is returned
-            // even for short values: "ab".Truncate(3) gives "...". A negative length throws.
-            if (length < 4)
+            // Below 4 there is no room for text plus an ellipsis, so a longer value gives part of
+            // "...": "abcd".Truncate(3) gives "...", "ab".Truncate(3) gives "ab". A negative
+            // length throws.
+            if (length < 4 && value.Length > length)
                 return "...".Left(length);
 
             // The result never exceeds length: "abcdefgh".Truncate(6) gives "abc...".

@@ -65,9 +65,9 @@ namespace Valvovio.Ini
                 var attributes = (IniSectionAttribute[])property.GetCustomAttributes(typeof(IniSectionAttribute), true);
                 if (attributes.Length == 1)
                 {
-                    // Sections are created with Activator.CreateInstance, so abstract property
-                    // types are refused, even when the attribute names a concrete PropertyType.
-                    if (property.PropertyType.IsAbstract)
+                    // Sections are created with Activator.CreateInstance, so abstract types are
+                    // refused; an abstract or interface property may name a concrete PropertyType.
+                    if ((attributes[0].PropertyType ?? property.PropertyType).IsAbstract)
                         throw new InvalidOperationException("Abstract types are not supported.");
 
                     _sectionPropertyInfos.Add(attributes[0], property);
@@ -135,6 +135,10 @@ namespace Valvovio.Ini
 
             foreach (var items in collection)
             {
+                // A null section has nothing to write, so it gets no header either.
+                if (items == null)
+                    continue;
+
                 string sectionName;
                 if (isa.SectionName.Length == 0)
                     sectionName = pi.Name;
@@ -163,7 +167,7 @@ namespace Valvovio.Ini
                         if (value == null)
                             str = string.Empty;
                         else
-                            str = value.ToString();
+                            str = Convert.ToString(value, _ic);
 
                         // Null or empty values produce no line. When read back, the property keeps
                         // the value its constructor gave it.

@@ -85,10 +85,19 @@ namespace Valvovio.IO
 					// FileShare.None keeps the source locked until the caller closes the returned
 					// stream.
 					FileStream source = new FileStream(fileName, FileMode.Open, FileAccess.ReadWrite, FileShare.None);
-					source.Copy(_streams[fileName]);
-					// Flushed so the archive copy is complete before the caller gets access to the
-					// source.
-					_streams[fileName].Flush();
+					try
+					{
+						source.Copy(_streams[fileName]);
+						// Flushed so the archive copy is complete before the caller gets access to
+						// the source.
+						_streams[fileName].Flush();
+					}
+					catch
+					{
+						// A failed copy releases the source, which the caller never gets.
+						source.Dispose();
+						throw;
+					}
 					// Rewound after the copy so the caller reads from the start.
 					source.Seek(0, SeekOrigin.Begin);
 					return source;

@@ -109,7 +109,8 @@ namespace Valvovio.IO
 						value = ((DateTime)value).ToString(attrs[0].Format, DateTimeFormatInfo.InvariantInfo);
 					}
 				}
-				_writer.Write(value.ToString());
+				// A null field is written as an empty one.
+				_writer.Write(Convert.ToString(value));
 			}
 			_writer.WriteLine();
 		}
