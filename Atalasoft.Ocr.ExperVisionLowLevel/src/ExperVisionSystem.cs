@@ -14,7 +14,7 @@ namespace Atalasoft.Ocr.ExperVisionLowLevel
 		unsafe private sbyte* m_path ;
 		unsafe private sbyte* m_programPath ;
 		private bool m_initialized ;
-		unsafe private atalabao* m_system ;
+		unsafe private NativeHandle* m_system ;
 
 		unsafe private void setSavePath ( string path )
 		{
@@ -50,10 +50,10 @@ namespace Atalasoft.Ocr.ExperVisionLowLevel
 			m_path = null ;
 			bool success = false ;
 			// A 4-byte handle is allocated for the engine to fill in.
-			atalabao* handle = (atalabao*) _rtk.Allocate ( 4 ) ;
+			NativeHandle* handle = (NativeHandle*) _rtk.Allocate ( 4 ) ;
 			try {
 				if ( handle != null ) {
-					atalabao* system = _rtk.Initialize ( handle, true ) ;
+					NativeHandle* system = _rtk.Initialize ( handle, true ) ;
 					success = true ;
 					m_system = system ;
 				} else {

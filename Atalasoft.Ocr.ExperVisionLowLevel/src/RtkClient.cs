@@ -11,20 +11,20 @@ namespace Atalasoft.Ocr.ExperVisionLowLevel
 	/// </summary>
 	public partial class RtkClient
 	{
-		unsafe private atalabdd* m_session ;
+		unsafe private NativeSession* m_session ;
 		private bool m_isopen ;
 		private string m_dictionary ;
-		unsafe private atalabao* m_owner ;
+		unsafe private NativeHandle* m_owner ;
 
-		unsafe private ArrayList RtkWordsFromDocument ( atalabba* doc )
+		unsafe private ArrayList RtkWordsFromDocument ( NativeLine* doc )
 		{
 			ArrayList wordArrayList = new ArrayList();
 			// A null document yields an empty list. Words come from a native singly linked list.
-			for ( atalabbb* word = ( doc != null ) ? doc->words : null ; word != null ; word = word->next )
+			for ( NativeWord* word = ( doc != null ) ? doc->words : null ; word != null ; word = word->next )
 			{
 				RtkFontStyle wordStyle = _rtk.GetStyle ( word ) ;
 				int wordFontSize = word->fontSize ;
-				Rectangle box = _rtk.RectangleFromAtalabar ( &word->box ) ;
+				Rectangle box = _rtk.RectangleFromBox ( &word->box ) ;
 				// The session language is re-read for each word. For a closed client the text is
 				// treated as single-byte.
 				bool doubleByte = m_isopen && AsEnum ( (RtkLanguage) _rtk.GetLanguage ( m_owner, m_session ) ) ;
@@ -45,10 +45,10 @@ namespace Atalasoft.Ocr.ExperVisionLowLevel
 			return wordArrayList;
 		}
 		
-		unsafe private ArrayList RtkCharsFromWord ( atalabbb* word )
+		unsafe private ArrayList RtkCharsFromWord ( NativeWord* word )
 		{
 			ArrayList charArrayList = new ArrayList();
-			for ( atalabbd* letter = word->letters ; letter != null ; letter = letter->next )
+			for ( NativeLetter* letter = word->letters ; letter != null ; letter = letter->next )
 			{
 				// Maps native style bits to the enum: 1 is Bold, 2 is Italic, and 64 is Underline,
 				// which the enum stores as 4. Other bits are dropped.
@@ -60,7 +60,7 @@ namespace Atalasoft.Ocr.ExperVisionLowLevel
 					style |= RtkFontStyle.Italic ;
 				if ( ( fstyle & 64 ) != 0 )
 					style |= RtkFontStyle.Underline ;
-				Rectangle box = _rtk.RectangleFromAtalabar ( &letter->box ) ;
+				Rectangle box = _rtk.RectangleFromBox ( &letter->box ) ;
 				ushort charValue = letter->letter;
 				RtkChar achar = new RtkChar (
 					(char) charValue,
@@ -125,7 +125,7 @@ namespace Atalasoft.Ocr.ExperVisionLowLevel
 			m_dictionary = null;
 			// Same 4-byte handle setup as ExperVisionSystem, where a null allocation leaves
 			// m_owner null.
-			atalabao* owner = (atalabao*) _rtk.Allocate ( 4 ) ;
+			NativeHandle* owner = (NativeHandle*) _rtk.Allocate ( 4 ) ;
 			try 
 			{
 				if ( owner != null ) 

@@ -13,7 +13,7 @@ namespace Atalasoft.Ocr.ExperVisionLowLevel
 		{
 			if ( m_isopen )
 				return RtkError.NoError ;
-			atalabdd* session = null ;
+			NativeSession* session = null ;
 			ushort err = _rtk.OpenSession ( m_owner, &session ) ;
 			if ( err == 0 )
 			{
@@ -58,15 +58,15 @@ namespace Atalasoft.Ocr.ExperVisionLowLevel
 			regions = new ArrayList () ;
 			if ( ! m_isopen )
 				return RtkError.BadClient ;
-			atalabba* doc = null ;
+			NativeLine* doc = null ;
 			ushort err = _rtk.RecognizePage ( m_owner, m_session, (ushort) pageNo, &doc ) ;
 			if ( err != 0 )
 				return (RtkError) err ;
 			ArrayList lines = new ArrayList () ;
 			Rectangle bounds = Rectangle.Empty ;
-			for ( atalabba* line = doc ; line != null ; line = line->next )
+			for ( NativeLine* line = doc ; line != null ; line = line->next )
 			{
-				Rectangle box = _rtk.RectangleFromAtalabar ( &line->box ) ;
+				Rectangle box = _rtk.RectangleFromBox ( &line->box ) ;
 				ArrayList words = RtkWordsFromDocument ( line ) ;
 				lines.Add ( new RtkLine ( RtkWordsToString ( words ), box, words ) ) ;
 				bounds = lines.Count == 1 ? box : Rectangle.Union ( bounds, box ) ;

@@ -1,9 +1,9 @@
 // Stand-in for the ExperVision native OCR engine's data: the unmanaged structures that the
-// Atalasoft.Ocr.ExperVisionLowLevel wrappers read. The names are the engine's own.
+// Atalasoft.Ocr.ExperVisionLowLevel wrappers read.
 namespace Atalasoft.Ocr.ExperVisionLowLevel
 {
 	/// <summary>A box in pixels.</summary>
-	public struct atalabar
+	public struct NativeBox
 	{
 		public int left;
 		public int top;
@@ -12,44 +12,44 @@ namespace Atalasoft.Ocr.ExperVisionLowLevel
 	}
 
 	/// <summary>The handle of a system or of a client: 4 bytes, 1 once the system is initialized.</summary>
-	public struct atalabao
+	public struct NativeHandle
 	{
 		public int state;
 	}
 
 	/// <summary>One recognized letter of a word.</summary>
-	public unsafe struct atalabbd
+	public unsafe struct NativeLetter
 	{
-		public atalabbd* next;
+		public NativeLetter* next;
 		public ushort letter;
 		public byte fontStyle;
 		public int confidence;
-		public atalabar box;
+		public NativeBox box;
 	}
 
 	/// <summary>One recognized word of a line; text is a UTF-16 C string.</summary>
-	public unsafe struct atalabbb
+	public unsafe struct NativeWord
 	{
-		public atalabbb* next;
+		public NativeWord* next;
 		public char* text;
 		public int fontSize;
 		public int fontId;
 		public byte fontStyle;
-		public atalabar box;
-		public atalabbd* letters;
+		public NativeBox box;
+		public NativeLetter* letters;
 	}
 
 	/// <summary>One recognized line: its words, its box and the text block it belongs to.</summary>
-	public unsafe struct atalabba
+	public unsafe struct NativeLine
 	{
-		public atalabba* next;
+		public NativeLine* next;
 		public int block;
-		public atalabar box;
-		public atalabbb* words;
+		public NativeBox box;
+		public NativeWord* words;
 	}
 
 	/// <summary>A client session: its options, its pages' image files and their recognized lines.</summary>
-	public unsafe struct atalabdd
+	public unsafe struct NativeSession
 	{
 		public ushort language;
 		public ushort codePage;
@@ -64,6 +64,6 @@ namespace Atalasoft.Ocr.ExperVisionLowLevel
 		public int pageCount;
 		public int capacity;
 		public sbyte** pages;
-		public atalabba** documents;
+		public NativeLine** documents;
 	}
 }

@@ -71,18 +71,18 @@ namespace Atalasoft.Ocr.ExperVisionLowLevel
 		}
 
 		/// <summary>A new copy of the word's text. The text is kept in 16 bits whatever the language.</summary>
-		public static char* FromInternalCString(atalabbb* word, bool doubleByte)
+		public static char* FromInternalCString(NativeWord* word, bool doubleByte)
 		{
 			return ToWideCString(word->text == null ? "" : new string(word->text));
 		}
 
-		public static Rectangle RectangleFromAtalabar(atalabar* box)
+		public static Rectangle RectangleFromBox(NativeBox* box)
 		{
 			return Rectangle.FromLTRB(box->left, box->top, box->right, box->bottom);
 		}
 
 		/// <summary>Style bits of a word: 1 bold, 2 italic, 64 underline.</summary>
-		public static RtkFontStyle GetStyle(atalabbb* word)
+		public static RtkFontStyle GetStyle(NativeWord* word)
 		{
 			RtkFontStyle style = 0;
 			if ((word->fontStyle & 1) != 0) style |= RtkFontStyle.Bold;
@@ -96,7 +96,7 @@ namespace Atalasoft.Ocr.ExperVisionLowLevel
 		#region System
 
 		/// <summary>Readies a handle; clear empties it first.</summary>
-		public static atalabao* Initialize(atalabao* handle, bool clear)
+		public static NativeHandle* Initialize(NativeHandle* handle, bool clear)
 		{
 			if (clear)
 				handle->state = 0;
@@ -104,7 +104,7 @@ namespace Atalasoft.Ocr.ExperVisionLowLevel
 		}
 
 		/// <summary>Starts the engine with its program and save folders, which must exist when given.</summary>
-		public static int InitSystem(atalabao* system, sbyte* programPath, sbyte* savePath)
+		public static int InitSystem(NativeHandle* system, sbyte* programPath, sbyte* savePath)
 		{
 			if (system == null)
 				return InitializationError;
@@ -115,7 +115,7 @@ namespace Atalasoft.Ocr.ExperVisionLowLevel
 			return NoError;
 		}
 
-		public static int Terminate(atalabao* system)
+		public static int Terminate(NativeHandle* system)
 		{
 			if (system == null || system->state != 1)
 				return TerminationError;
@@ -127,11 +127,11 @@ namespace Atalasoft.Ocr.ExperVisionLowLevel
 
 		#region Sessions and options
 
-		public static ushort OpenSession(atalabao* owner, atalabdd** session)
+		public static ushort OpenSession(NativeHandle* owner, NativeSession** session)
 		{
 			if (owner == null)
 				return BadClient;
-			atalabdd* s = (atalabdd*)Allocate(sizeof(atalabdd));
+			NativeSession* s = (NativeSession*)Allocate(sizeof(NativeSession));
 			s->language = 1;
 			s->codePage = 1;
 			s->illegibleSymbol = 104;
@@ -144,7 +144,7 @@ namespace Atalasoft.Ocr.ExperVisionLowLevel
 			return NoError;
 		}
 
-		public static ushort CloseSession(atalabao* owner, atalabdd* session)
+		public static ushort CloseSession(NativeHandle* owner, NativeSession* session)
 		{
 			if (owner == null || session == null)
 				return BadClient;
@@ -157,27 +157,27 @@ namespace Atalasoft.Ocr.ExperVisionLowLevel
 			return NoError;
 		}
 
-		public static ushort GetLanguage(atalabao* owner, atalabdd* session) { return session->language; }
-		public static void SetLanguage(atalabao* owner, atalabdd* session, ushort value) { session->language = value; }
-		public static ushort GetCodePage(atalabao* owner, atalabdd* session) { return session->codePage; }
-		public static void SetCodePage(atalabao* owner, atalabdd* session, ushort value) { session->codePage = value; }
-		public static sbyte GetIllegibleSymbol(atalabao* owner, atalabdd* session) { return session->illegibleSymbol; }
-		public static void SetIllegibleSymbol(atalabao* owner, atalabdd* session, sbyte value) { session->illegibleSymbol = value; }
-		public static ushort GetLocateOption(atalabao* owner, atalabdd* session) { return session->locateOption; }
-		public static void SetLocateOption(atalabao* owner, atalabdd* session, ushort value) { session->locateOption = value; }
-		public static ushort GetImageLocateOption(atalabao* owner, atalabdd* session) { return session->imageLocateOption; }
-		public static void SetImageLocateOption(atalabao* owner, atalabdd* session, ushort value) { session->imageLocateOption = value; }
-		public static ushort GetImageExportOption(atalabao* owner, atalabdd* session) { return session->imageExportOption; }
-		public static void SetImageExportOption(atalabao* owner, atalabdd* session, ushort value) { session->imageExportOption = value; }
-		public static int GetRemoveTextInImages(atalabao* owner, atalabdd* session) { return session->removeTextInImages; }
-		public static void SetRemoveTextInImages(atalabao* owner, atalabdd* session, int value) { session->removeTextInImages = value; }
-		public static ushort GetSplitOption(atalabao* owner, atalabdd* session) { return session->splitOption; }
-		public static void SetSplitOption(atalabao* owner, atalabdd* session, ushort value) { session->splitOption = value; }
-		public static ushort GetRecognizeOption(atalabao* owner, atalabdd* session) { return session->recognizeOption; }
-		public static void SetRecognizeOption(atalabao* owner, atalabdd* session, ushort value) { session->recognizeOption = value; }
+		public static ushort GetLanguage(NativeHandle* owner, NativeSession* session) { return session->language; }
+		public static void SetLanguage(NativeHandle* owner, NativeSession* session, ushort value) { session->language = value; }
+		public static ushort GetCodePage(NativeHandle* owner, NativeSession* session) { return session->codePage; }
+		public static void SetCodePage(NativeHandle* owner, NativeSession* session, ushort value) { session->codePage = value; }
+		public static sbyte GetIllegibleSymbol(NativeHandle* owner, NativeSession* session) { return session->illegibleSymbol; }
+		public static void SetIllegibleSymbol(NativeHandle* owner, NativeSession* session, sbyte value) { session->illegibleSymbol = value; }
+		public static ushort GetLocateOption(NativeHandle* owner, NativeSession* session) { return session->locateOption; }
+		public static void SetLocateOption(NativeHandle* owner, NativeSession* session, ushort value) { session->locateOption = value; }
+		public static ushort GetImageLocateOption(NativeHandle* owner, NativeSession* session) { return session->imageLocateOption; }
+		public static void SetImageLocateOption(NativeHandle* owner, NativeSession* session, ushort value) { session->imageLocateOption = value; }
+		public static ushort GetImageExportOption(NativeHandle* owner, NativeSession* session) { return session->imageExportOption; }
+		public static void SetImageExportOption(NativeHandle* owner, NativeSession* session, ushort value) { session->imageExportOption = value; }
+		public static int GetRemoveTextInImages(NativeHandle* owner, NativeSession* session) { return session->removeTextInImages; }
+		public static void SetRemoveTextInImages(NativeHandle* owner, NativeSession* session, int value) { session->removeTextInImages = value; }
+		public static ushort GetSplitOption(NativeHandle* owner, NativeSession* session) { return session->splitOption; }
+		public static void SetSplitOption(NativeHandle* owner, NativeSession* session, ushort value) { session->splitOption = value; }
+		public static ushort GetRecognizeOption(NativeHandle* owner, NativeSession* session) { return session->recognizeOption; }
+		public static void SetRecognizeOption(NativeHandle* owner, NativeSession* session, ushort value) { session->recognizeOption = value; }
 
 		/// <summary>Keeps a copy of the word list file; a closed session keeps nothing.</summary>
-		public static void SetUserDictionary(atalabao* owner, atalabdd* session, sbyte* file)
+		public static void SetUserDictionary(NativeHandle* owner, NativeSession* session, sbyte* file)
 		{
 			if (session == null)
 				return;
@@ -189,12 +189,12 @@ namespace Atalasoft.Ocr.ExperVisionLowLevel
 
 		#region Pages
 
-		public static int GetPageCount(atalabao* owner, atalabdd* session)
+		public static int GetPageCount(NativeHandle* owner, NativeSession* session)
 		{
 			return session->pageCount;
 		}
 
-		public static ushort AddPage(atalabao* owner, atalabdd* session, sbyte* imageFile)
+		public static ushort AddPage(NativeHandle* owner, NativeSession* session, sbyte* imageFile)
 		{
 			string file = FromCString(imageFile);
 			if (file == null || !File.Exists(file))
@@ -203,7 +203,7 @@ namespace Atalasoft.Ocr.ExperVisionLowLevel
 			{
 				int capacity = session->capacity * 2 + 4;
 				sbyte** pages = (sbyte**)Allocate(capacity * sizeof(sbyte*));
-				atalabba** documents = (atalabba**)Allocate(capacity * sizeof(atalabba*));
+				NativeLine** documents = (NativeLine**)Allocate(capacity * sizeof(NativeLine*));
 				for (int i = 0; i < session->pageCount; i++)
 				{
 					pages[i] = session->pages[i];
@@ -221,7 +221,7 @@ namespace Atalasoft.Ocr.ExperVisionLowLevel
 			return NoError;
 		}
 
-		public static ushort DeletePage(atalabao* owner, atalabdd* session, ushort page)
+		public static ushort DeletePage(NativeHandle* owner, NativeSession* session, ushort page)
 		{
 			if (page >= session->pageCount)
 				return BadPage;
@@ -236,12 +236,12 @@ namespace Atalasoft.Ocr.ExperVisionLowLevel
 			return NoError;
 		}
 
-		public static ushort MovePage(atalabao* owner, atalabdd* session, ushort fromPage, ushort toPage)
+		public static ushort MovePage(NativeHandle* owner, NativeSession* session, ushort fromPage, ushort toPage)
 		{
 			if (fromPage >= session->pageCount || toPage >= session->pageCount)
 				return BadPage;
 			sbyte* path = session->pages[fromPage];
-			atalabba* doc = session->documents[fromPage];
+			NativeLine* doc = session->documents[fromPage];
 			int step = toPage > fromPage ? 1 : -1;
 			for (int i = fromPage; i != toPage; i += step)
 			{
@@ -258,7 +258,7 @@ namespace Atalasoft.Ocr.ExperVisionLowLevel
 		#region Recognition and export
 
 		/// <summary>Recognizes a page; its lines stay owned by the session.</summary>
-		public static ushort RecognizePage(atalabao* owner, atalabdd* session, ushort page, atalabba** lines)
+		public static ushort RecognizePage(NativeHandle* owner, NativeSession* session, ushort page, NativeLine** lines)
 		{
 			if (page >= session->pageCount)
 				return BadPage;
@@ -278,7 +278,7 @@ namespace Atalasoft.Ocr.ExperVisionLowLevel
 		}
 
 		/// <summary>Writes the text of every recognized page, a line of text a line, pages apart by a form feed.</summary>
-		public static ushort Export(atalabao* owner, atalabdd* session, short type, sbyte* file)
+		public static ushort Export(NativeHandle* owner, NativeSession* session, short type, sbyte* file)
 		{
 			if (type != 2 && type != 3 && type != 13)
 				return BadExportOption;
@@ -287,10 +287,10 @@ namespace Atalasoft.Ocr.ExperVisionLowLevel
 			{
 				if (p > 0)
 					text.Append('\f');
-				for (atalabba* line = session->documents[p]; line != null; line = line->next)
+				for (NativeLine* line = session->documents[p]; line != null; line = line->next)
 				{
 					var words = new List<string>();
-					for (atalabbb* word = line->words; word != null; word = word->next)
+					for (NativeWord* word = line->words; word != null; word = word->next)
 						words.Add(new string(word->text));
 					text.AppendLine(string.Join(" ", words));
 				}
@@ -331,11 +331,11 @@ namespace Atalasoft.Ocr.ExperVisionLowLevel
 		}
 
 		/// <summary>Builds the lines of the words in tesseract's TSV (level 5 rows).</summary>
-		private static atalabba* ParseTsv(string tsv)
+		private static NativeLine* ParseTsv(string tsv)
 		{
-			atalabba* first = null;
-			atalabba* last = null;
-			atalabbb* lastWord = null;
+			NativeLine* first = null;
+			NativeLine* last = null;
+			NativeWord* lastWord = null;
 			string lineKey = null;
 			foreach (string row in tsv.Split('\n'))
 			{
@@ -346,10 +346,10 @@ namespace Atalasoft.Ocr.ExperVisionLowLevel
 				int left = int.Parse(c[6], CultureInfo.InvariantCulture), top = int.Parse(c[7], CultureInfo.InvariantCulture);
 				int width = int.Parse(c[8], CultureInfo.InvariantCulture), height = int.Parse(c[9], CultureInfo.InvariantCulture);
 				int confidence = (int)Math.Max(0, double.Parse(c[10], CultureInfo.InvariantCulture));
-				atalabar box = Box(left, top, left + width, top + height);
+				NativeBox box = Box(left, top, left + width, top + height);
 				if (key != lineKey)
 				{
-					atalabba* line = (atalabba*)Allocate(sizeof(atalabba));
+					NativeLine* line = (NativeLine*)Allocate(sizeof(NativeLine));
 					line->block = int.Parse(c[2], CultureInfo.InvariantCulture);
 					line->box = box;
 					if (last == null) first = line; else last->next = line;
@@ -357,7 +357,7 @@ namespace Atalasoft.Ocr.ExperVisionLowLevel
 					lastWord = null;
 					lineKey = key;
 				}
-				atalabbb* word = NewWord(c[11].Trim(), box, height, confidence);
+				NativeWord* word = NewWord(c[11].Trim(), box, height, confidence);
 				if (lastWord == null) last->words = word; else lastWord->next = word;
 				lastWord = word;
 				last->box = Box(Math.Min(last->box.left, box.left), Math.Min(last->box.top, box.top), Math.Max(last->box.right, box.right), Math.Max(last->box.bottom, box.bottom));
@@ -366,17 +366,17 @@ namespace Atalasoft.Ocr.ExperVisionLowLevel
 		}
 
 		/// <summary>A word whose letters share its box evenly and its confidence.</summary>
-		private static atalabbb* NewWord(string text, atalabar box, int height, int confidence)
+		private static NativeWord* NewWord(string text, NativeBox box, int height, int confidence)
 		{
-			atalabbb* word = (atalabbb*)Allocate(sizeof(atalabbb));
+			NativeWord* word = (NativeWord*)Allocate(sizeof(NativeWord));
 			word->text = ToWideCString(text);
 			word->fontSize = height;
 			word->box = box;
-			atalabbd* lastLetter = null;
+			NativeLetter* lastLetter = null;
 			int width = box.right - box.left;
 			for (int i = 0; i < text.Length; i++)
 			{
-				atalabbd* letter = (atalabbd*)Allocate(sizeof(atalabbd));
+				NativeLetter* letter = (NativeLetter*)Allocate(sizeof(NativeLetter));
 				letter->letter = text[i];
 				letter->confidence = confidence;
 				letter->box = Box(box.left + width * i / text.Length, box.top, box.left + width * (i + 1) / text.Length, box.bottom);
@@ -386,24 +386,24 @@ namespace Atalasoft.Ocr.ExperVisionLowLevel
 			return word;
 		}
 
-		private static atalabar Box(int left, int top, int right, int bottom)
+		private static NativeBox Box(int left, int top, int right, int bottom)
 		{
-			return new atalabar { left = left, top = top, right = right, bottom = bottom };
+			return new NativeBox { left = left, top = top, right = right, bottom = bottom };
 		}
 
-		private static void FreeDocument(atalabba* line)
+		private static void FreeDocument(NativeLine* line)
 		{
 			while (line != null)
 			{
-				atalabba* nextLine = line->next;
-				atalabbb* word = line->words;
+				NativeLine* nextLine = line->next;
+				NativeWord* word = line->words;
 				while (word != null)
 				{
-					atalabbb* nextWord = word->next;
-					atalabbd* letter = word->letters;
+					NativeWord* nextWord = word->next;
+					NativeLetter* letter = word->letters;
 					while (letter != null)
 					{
-						atalabbd* nextLetter = letter->next;
+						NativeLetter* nextLetter = letter->next;
 						FreeSbytes((sbyte*)letter);
 						letter = nextLetter;
 					}
