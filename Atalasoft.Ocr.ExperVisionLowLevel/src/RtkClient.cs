@@ -27,7 +27,7 @@ namespace Atalasoft.Ocr.ExperVisionLowLevel
 				Rectangle box = _rtk.RectangleFromBox ( &word->box ) ;
 				// The session language is re-read for each word. For a closed client the text is
 				// treated as single-byte.
-				bool doubleByte = m_isopen && AsEnum ( (RtkLanguage) _rtk.GetLanguage ( m_owner, m_session ) ) ;
+				bool doubleByte = m_isopen && IsDoubleByte ( (RtkLanguage) _rtk.GetLanguage ( m_owner, m_session ) ) ;
 				char* wordText = _rtk.FromInternalCString ( word, doubleByte ) ;
 				ArrayList chars = RtkCharsFromWord ( word ) ;
 				RtkWord aword = new RtkWord ( 
@@ -107,7 +107,7 @@ namespace Atalasoft.Ocr.ExperVisionLowLevel
 		/// <summary>
 		/// True for the languages read with double-byte text.
 		/// </summary>
-		unsafe static bool AsEnum ( RtkLanguage from )
+		unsafe static bool IsDoubleByte ( RtkLanguage from )
 		{
 			switch ( from )
 			{

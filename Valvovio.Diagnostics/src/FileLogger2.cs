@@ -37,11 +37,11 @@ namespace Valvovio.Diagnostics {
 				// An unreadable file counts as today's, so writing appends rather than archiving.
 				try { using(StreamReader sr = new StreamReader(file)) { date = sr.ReadLine(); } }
 				catch { exception = true; }
-				DateTime restDay;
+				DateTime logDay;
 				// A first line not in dd.MM.yyyy form also falls through to appending.
-				if(!exception && DateTime.TryParseExact(date, "dd.MM.yyyy", null, DateTimeStyles.None, out restDay)) {
-					if(restDay.Date < DateTime.Now.Date) {
-						String newFile = Path.Combine(path, name + "_" + restDay.ToString("yyyyMMdd", DateTimeFormatInfo.InvariantInfo) + ".log");
+				if(!exception && DateTime.TryParseExact(date, "dd.MM.yyyy", null, DateTimeStyles.None, out logDay)) {
+					if(logDay.Date < DateTime.Now.Date) {
+						String newFile = Path.Combine(path, name + "_" + logDay.ToString("yyyyMMdd", DateTimeFormatInfo.InvariantInfo) + ".log");
 						using(StreamReader sr = new StreamReader(file)) {
 							// Appending to the archive keeps earlier content if a file for that
 							// day already exists.

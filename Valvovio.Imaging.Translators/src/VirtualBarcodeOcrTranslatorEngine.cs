@@ -107,22 +107,22 @@ namespace Valvovio.Imaging.Translators
 		/// Thresholds, removes specks and converts to 8 bpp indexed; the result is a new image and
 		/// the input is left as it was.
 		/// </summary>
-		public static AtalaImage ProcessImageForOcr(AtalaImage a)
+		public static AtalaImage ProcessImageForOcr(AtalaImage image)
 		{
-			if (a == null) throw new ArgumentNullException("a");
+			if (image == null) throw new ArgumentNullException("image");
 
 			ImageCommand thresholding = new AdaptiveThresholdCommand(40);
-			AtalaImage r = thresholding.Apply(a).Image;
+			AtalaImage result = thresholding.Apply(image).Image;
 
-			ImageCommand cpu = new DustAndScratchRemovalCommand(1, 2, 12.2);
-			using (AtalaImage thresholded = r)
-				r = cpu.Apply(thresholded).Image;
+			ImageCommand dustRemoval = new DustAndScratchRemovalCommand(1, 2, 12.2);
+			using (AtalaImage thresholded = result)
+				result = dustRemoval.Apply(thresholded).Image;
 
-			if (r.PixelFormat != PixelFormat.Pixel8bppIndexed)
-				using (AtalaImage despeckled = r)
-					r = despeckled.GetChangedPixelFormat(PixelFormat.Pixel8bppIndexed);
+			if (result.PixelFormat != PixelFormat.Pixel8bppIndexed)
+				using (AtalaImage despeckled = result)
+					result = despeckled.GetChangedPixelFormat(PixelFormat.Pixel8bppIndexed);
 
-			return r;
+			return result;
 		}
 
 		/// <summary>

@@ -135,10 +135,10 @@ namespace Valvovio.ServiceProcess
             var watcher = (FileSystemWatcher)sender;
             // The sender must still be in the dictionary; a missing key makes the indexer throw
             // KeyNotFoundException.
-            var dict = new KeyValuePair<FileSystemWatcher, T>(watcher, this[watcher]);
+            var pair = new KeyValuePair<FileSystemWatcher, T>(watcher, this[watcher]);
 
             // Changed, Created and Deleted all arrive here; e.ChangeType tells them apart.
-            ItemChanged(dict, e);
+            ItemChanged(pair, e);
         }
 
         /// <summary>
@@ -181,10 +181,10 @@ namespace Valvovio.ServiceProcess
             }
 
             var watcher = (FileSystemWatcher)sender;
-            var dict = new KeyValuePair<FileSystemWatcher, T>(watcher, this[watcher]);
+            var pair = new KeyValuePair<FileSystemWatcher, T>(watcher, this[watcher]);
 
             // Renames get their own method because RenamedEventArgs adds the old name and path.
-            ItemRenamed(dict, e);
+            ItemRenamed(pair, e);
         }
 
         /// <summary>

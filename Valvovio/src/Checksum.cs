@@ -42,17 +42,17 @@ namespace Valvovio
 			if (value.IsMatch(@"^[1-9]\d*$") == false) throw new ArgumentException("Invalid input", "value");
 
 			// Walk through digits in reverse order
-			int cs = 1;
+			int weight = 1;
 			int p;
 			int sum = 0;
 			for (int i = value.Length - 1; i >= 0; i--)
 			{
 				// Apply the positions (1|2):
-				if (cs == 1) cs = 2;
-				else if (cs == 2) cs = 1;
+				if (weight == 1) weight = 2;
+				else if (weight == 2) weight = 1;
 
 				// Multiply and add
-				p = cs * int.Parse((value[i]).ToString(), CultureInfo.InvariantCulture);
+				p = weight * int.Parse((value[i]).ToString(), CultureInfo.InvariantCulture);
 				// A doubled digit over 9 has its digits summed: 8*2=16 becomes 7.
 				if (p > 9) p -= 9;
 				sum += p;
@@ -90,17 +90,17 @@ namespace Valvovio
 			if (value.IsMatch(@"^[1-9]\d*$") == false) throw new ArgumentException("Invalid input", "value");
 
 			// Walk through digits in reverse order
-			int cs = 1;
+			int weight = 1;
 			int sum = 0;
 			for (int i = value.Length - 1; i >= 0; i--)
 			{
 				// Apply the positions (1|3|7):
-				if (cs == 1) cs = 7;
-				else if (cs == 3) cs = 1;
-				else if (cs == 7) cs = 3;
+				if (weight == 1) weight = 7;
+				else if (weight == 3) weight = 1;
+				else if (weight == 7) weight = 3;
 
 				// Multiply and add
-				sum += int.Parse((value[i]).ToString(), CultureInfo.InvariantCulture) * cs;
+				sum += int.Parse((value[i]).ToString(), CultureInfo.InvariantCulture) * weight;
 			}
 
 			if ((10 - sum % 10) != 10) return 10 - (sum % 10);

@@ -45,7 +45,7 @@ namespace Valvovio
 
             _value = value;
             _region = region;
-            _culture = SetCultureForRegion(_region);
+            _culture = FindCultureForRegion(_region);
         }
         /// <summary>
         /// Creates a new instance of the money structure with the
@@ -81,7 +81,7 @@ namespace Valvovio
         // cultureinfo name = "en-GB"
         // region name = "GB"
         // we search the cultures and find a match.
-        private static CultureInfo SetCultureForRegion(RegionInfo region)
+        private static CultureInfo FindCultureForRegion(RegionInfo region)
         {
             CultureInfo culture;
             try

@@ -74,11 +74,11 @@ namespace Valvovio.IO {
             if (String.IsNullOrEmpty(path)) {
                 throw new ArgumentNullException("path");
             }
-            // Despite the name this counts attempts made: at most two opens, with a 3 second pause
-            // after each IOException, then a bare IOException.
-            Int32 attemptsLeft = 0;
-            while (attemptsLeft < 2) {
-                attemptsLeft++;
+            // At most two opens, with a 3 second pause after each IOException, then a bare
+            // IOException.
+            Int32 attempts = 0;
+            while (attempts < 2) {
+                attempts++;
                 try {
                     using (FileStream stream = new FileStream(path, FileMode.Open, FileAccess.Read)) {
                         return stream.Length;

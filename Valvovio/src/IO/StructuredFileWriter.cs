@@ -87,18 +87,18 @@ namespace Valvovio.IO
 					props.Add(attrs[0].Position, prop);
 				}
 			}
-			bool addDelimiter = true;
+			bool firstField = true;
 			foreach (PropertyInfo prop in props.Values)
 			{
 				object value = prop.GetValue(item, null);
 				FieldConverterAttribute[] attrs = (FieldConverterAttribute[])prop.GetCustomAttributes(typeof(FieldConverterAttribute), true);
 				// The delimiter goes before every field except the first, so no line ends with a
 				// delimiter.
-				if (!addDelimiter)
+				if (!firstField)
 				{
 					_writer.Write(_delimiter);
 				}
-				addDelimiter = false;
+				firstField = false;
 				if (attrs.Length == 1)
 				{
 					ConverterKind kind = attrs[0].Kind;

@@ -133,10 +133,10 @@ namespace Valvovio.Ini
                 collection = new object[] { pi.GetValue(item, null) };
             }
 
-            foreach (var items in collection)
+            foreach (var section in collection)
             {
                 // A null section has nothing to write, so it gets no header either.
-                if (items == null)
+                if (section == null)
                     continue;
 
                 string sectionName;
@@ -149,7 +149,7 @@ namespace Valvovio.Ini
                 writer.WriteLine("[{0}]", sectionName);
                 // Properties come from each element's runtime type, so properties of a derived
                 // type are written too.
-                foreach (var property in items.GetType().GetProperties(_bf))
+                foreach (var property in section.GetType().GetProperties(_bf))
                 {
                     var attributes = (IniPropertyAttribute[])property.GetCustomAttributes(typeof(IniPropertyAttribute), true);
                     // ReadOnly properties are not written, but FindAndSetPropertyValue still reads
@@ -162,7 +162,7 @@ namespace Valvovio.Ini
                         else
                             name = attributes[0].Name;
 
-                        var value = property.GetValue(items, null);
+                        var value = property.GetValue(section, null);
                         string str;
                         if (value == null)
                             str = string.Empty;
