@@ -30,12 +30,12 @@ namespace Valvovio.ServiceProcess
         /// <param name="interval">The interval that sets the time between invoking <see cref="Execute"/> request.</param>
         protected EndlessLoopService(string name, int interval) : base(name)
         {
-            // WaitOne rejects timeouts below -1 with ArgumentOutOfRangeException, so anything
-            // lower is clamped to -1 (Timeout.Infinite). With -1 the loop only waits for the
+            // WaitOne rejects timeouts below Timeout.Infinite (-1) with ArgumentOutOfRangeException,
+            // so anything lower is clamped to it. With Timeout.Infinite the loop only waits for the
             // signal and Execute never runs.
-            if (interval < -1)
+            if (interval < Timeout.Infinite)
             {
-                _interval = -1;
+                _interval = Timeout.Infinite;
             }
             else
             {
@@ -63,9 +63,9 @@ namespace Valvovio.ServiceProcess
             {
                 // Same clamping as in the constructor. A new value takes effect on the next wait,
                 // not the one in progress.
-                if (value < -1)
+                if (value < Timeout.Infinite)
                 {
-                    _interval = -1;
+                    _interval = Timeout.Infinite;
                 }
                 else
                 {

@@ -32,7 +32,7 @@ namespace Valvovio
 		/// </summary>
 		public virtual TValue GetItem(TKey key)
 		{
-			_lock.AcquireReaderLock(-1);
+			_lock.AcquireReaderLock(Timeout.Infinite);
 			try
 			{
 				// _dictionary is set to null by Dispose, so this check marks a disposed cache.
@@ -52,7 +52,7 @@ namespace Valvovio
 		/// </summary>
 		public virtual bool TryGetItem(TKey key, ref TValue value)
 		{
-			_lock.AcquireReaderLock(-1);
+			_lock.AcquireReaderLock(Timeout.Infinite);
 			try
 			{
 				if (_dictionary == null) throw new ObjectDisposedException("Cache");
@@ -79,7 +79,7 @@ namespace Valvovio
 		/// <returns>True if the key was added, false if an existing value was replaced.</returns>
 		public virtual bool SetItem(TKey key, TValue value)
 		{
-			_lock.AcquireReaderLock(-1);
+			_lock.AcquireReaderLock(Timeout.Infinite);
 			try
 			{
 				if (_dictionary == null) throw new ObjectDisposedException("Cache");
@@ -88,7 +88,7 @@ namespace Valvovio
 				// same key first; the key is looked up again under the writer lock.
 				if (_dictionary.ContainsKey(key) == false)
 				{
-					LockCookie cookie = _lock.UpgradeToWriterLock(-1);
+					LockCookie cookie = _lock.UpgradeToWriterLock(Timeout.Infinite);
 					try
 					{
 						bool added = !_dictionary.ContainsKey(key);
@@ -103,7 +103,7 @@ namespace Valvovio
 					}
 				}
 
-				LockCookie cookie2 = _lock.UpgradeToWriterLock(-1);
+				LockCookie cookie2 = _lock.UpgradeToWriterLock(Timeout.Infinite);
 				try
 				{
 					_dictionary[key] = value;
@@ -128,7 +128,7 @@ namespace Valvovio
 			try
 			{
 				// Taken as writer so no reader sees the dictionary while it is cleared and nulled.
-				_lock.AcquireWriterLock(-1);
+				_lock.AcquireWriterLock(Timeout.Infinite);
 				try
 				{
 					// A second Dispose call reaches Clear on null and throws

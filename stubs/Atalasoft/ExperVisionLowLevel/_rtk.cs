@@ -14,16 +14,16 @@ namespace Atalasoft.Ocr.ExperVisionLowLevel
 {
 	internal static unsafe class _rtk
 	{
-		private const ushort NoError = 0;
-		private const ushort BadClient = 61441;
-		private const ushort BadPage = 61447;
-		private const ushort BadPath = 61449;
-		private const ushort ExportError = 61454;
-		private const ushort FileNotFound = 61455;
-		private const ushort InitializationError = 61460;
-		private const ushort ImageLoadError = 61459;
-		private const ushort TerminationError = 61469;
-		private const ushort BadExportOption = 61504;
+		private const ushort NoError = (ushort)RtkError.NoError;
+		private const ushort BadClient = (ushort)RtkError.BadClient;
+		private const ushort BadPage = (ushort)RtkError.BadPage;
+		private const ushort BadPath = (ushort)RtkError.BadPath;
+		private const ushort ExportError = (ushort)RtkError.ExportError;
+		private const ushort FileNotFound = (ushort)RtkError.FileNotFound;
+		private const ushort InitializationError = (ushort)RtkError.InitializationError;
+		private const ushort ImageLoadError = (ushort)RtkError.ImageLoadError;
+		private const ushort TerminationError = (ushort)RtkError.TerminationError;
+		private const ushort BadExportOption = (ushort)RtkError.BadExportOption;
 
 		#region Memory and strings
 
@@ -132,14 +132,14 @@ namespace Atalasoft.Ocr.ExperVisionLowLevel
 			if (owner == null)
 				return BadClient;
 			NativeSession* s = (NativeSession*)Allocate(sizeof(NativeSession));
-			s->language = 1;
+			s->language = (ushort)RtkLanguage.English;
 			s->codePage = 1;
-			s->illegibleSymbol = 104;
-			s->locateOption = 1;
-			s->imageLocateOption = 6;
-			s->imageExportOption = 101;
-			s->splitOption = 102;
-			s->recognizeOption = 3 | 64;
+			s->illegibleSymbol = (sbyte)RtkIllegibles.Tilde;
+			s->locateOption = (ushort)RtkLocateMethod.Normal;
+			s->imageLocateOption = (ushort)RtkImageLocateMethod.TextAndImage;
+			s->imageExportOption = (ushort)RtkImageExportMethod.File;
+			s->splitOption = (ushort)RtkSplitDocumentMethod.None;
+			s->recognizeOption = (ushort)(RtkRecognizeMethod.Normal | RtkRecognizeMethod.Nondegraded);
 			*session = s;
 			return NoError;
 		}
@@ -280,7 +280,7 @@ namespace Atalasoft.Ocr.ExperVisionLowLevel
 		/// <summary>Writes the text of every recognized page, a line of text a line, pages apart by a form feed.</summary>
 		public static ushort Export(NativeHandle* owner, NativeSession* session, short type, sbyte* file)
 		{
-			if (type != 2 && type != 3 && type != 13)
+			if (type != (short)RtkExportType.Ascii && type != (short)RtkExportType.AsciiLineBreak && type != (short)RtkExportType.NativeText)
 				return BadExportOption;
 			var text = new StringBuilder();
 			for (int p = 0; p < session->pageCount; p++)
@@ -309,8 +309,8 @@ namespace Atalasoft.Ocr.ExperVisionLowLevel
 		private static string Languages(ushort language)
 		{
 			var names = new List<string>();
-			if ((language & 1024) != 0) names.Add("fin");
-			if ((language & 1) != 0 || names.Count == 0) names.Add("eng");
+			if ((language & (ushort)RtkLanguage.Finnish) != 0) names.Add("fin");
+			if ((language & (ushort)RtkLanguage.English) != 0 || names.Count == 0) names.Add("eng");
 			return string.Join("+", names);
 		}
 
