@@ -17,11 +17,10 @@ namespace Atalasoft.Ocr.ExperVisionLowLevel
 		/// </summary>
 		public RtkDocInfo()
 		{
-			string empty = "";
-			m_title = empty;
-			m_subject = empty;
-			m_author = empty;
-			m_keywords = empty;
+			m_title = "";
+			m_subject = "";
+			m_author = "";
+			m_keywords = "";
 		}
 		public RtkDocInfo ( string title, string subject, string author, string keywords )
 		{

@@ -76,7 +76,7 @@ namespace Valvovio.Imaging.Translators
 				{
 					// Only lines longer than 54 characters can hold a label, a colon and 54
 					// digits.
-					if (oSentence.Text.ToString().Length > 54)
+					if (oSentence.Text.Length > 54)
 					{
 						string vBarcode = FindVirtualbarcodeString(oSentence.Text);
 						if (vBarcode != null)

@@ -97,8 +97,7 @@ namespace Valvovio
                 {
                     if (ci.Name.ToLowerInvariant().EndsWith(name, StringComparison.OrdinalIgnoreCase))
                     {
-                        culture = ci;
-                        return culture;
+                        return ci;
                     }
                 }
                 // This runs only when no specific culture name contains the region. An unknown

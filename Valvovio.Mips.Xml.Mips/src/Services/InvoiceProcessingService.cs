@@ -431,8 +431,7 @@ namespace Valvovio.Mips.Xml.Mips.Services
                         LoggerManager.WriteEntry(Resources.FoundBarcodeNo, this.ServiceName);
                     }
 
-                    int documentCount = 0;
-                    documentCount = InvoiceLetterWrapper.Send(transfer, stream, invoice);
+                    int documentCount = InvoiceLetterWrapper.Send(transfer, stream, invoice);
 
                     LoggerManager.WriteEntry(Resources.FileSentSuccesfully, this.ServiceName, documentCount);
 
@@ -844,8 +843,7 @@ namespace Valvovio.Mips.Xml.Mips.Services
         /// </summary>
         private bool hasInternetConnection(string experaUrl)
         {
-            var isConnected = true;
-            return isConnected;
+            return true;
         }
         #endregion
 

@@ -28,7 +28,7 @@ namespace Valvovio.ExtensionMethods
 			{
 				total += value;
 			}
-			return (double)total / (double)values.Length;
+			return (double)total / values.Length;
 		}
 
 		/// <summary>

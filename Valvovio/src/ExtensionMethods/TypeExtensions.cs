@@ -36,12 +36,10 @@ namespace Valvovio.ExtensionMethods
 			// Each call builds a new XmlSerializer for T.
 			if (stream == null) throw new ArgumentNullException("stream");
 
-			T returnValue;
 			// The type parameter T decides what is read; the Type receiver is never used and may
 			// be null.
 			XmlSerializer xmlSerializer = new XmlSerializer(typeof(T));
-			returnValue = (T)xmlSerializer.Deserialize(stream);
-			return returnValue;
+			return (T)xmlSerializer.Deserialize(stream);
 		}
 
 		/// <summary>
@@ -55,10 +53,8 @@ namespace Valvovio.ExtensionMethods
 		{
 			if (reader == null) throw new ArgumentNullException("reader");
 
-			T returnValue;
 			XmlSerializer xmlSerializer = new XmlSerializer(typeof(T));
-			returnValue = (T)xmlSerializer.Deserialize(reader);
-			return returnValue;
+			return (T)xmlSerializer.Deserialize(reader);
 		}
 	}
 }
