@@ -20,11 +20,7 @@ namespace Valvovio.ExtensionMethods {
             if (output == null) {
                 throw new ArgumentNullException("output");
             }
-            Byte[] buffer = new Byte[BUFFER_SIZE];
-            Int32 bytesRead;
-            while ((bytesRead = input.Read(buffer, 0, buffer.Length)) > 0) {
-                output.Write(buffer, 0, bytesRead);
-            }
+            input.CopyTo(output, BUFFER_SIZE);
 
         }
 
